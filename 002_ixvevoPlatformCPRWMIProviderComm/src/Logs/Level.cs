@@ -1,0 +1,15 @@
+namespace ixvevo.Platform.CPR_WMI_Provider.Common.Logs
+{
+	public enum Level : uint
+	{
+		TraceIn = 0,
+		TraceOut = 1,
+		Verbose = 2,
+		Information = 3,
+		Warning = 4,
+		Error = 5,
+		Diag = 6,
+		Never = 99,
+		Critical = 100
+	}
+}
