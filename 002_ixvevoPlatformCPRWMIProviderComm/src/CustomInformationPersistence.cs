@@ -107,7 +107,7 @@ namespace ixvevo.Platform.CPR_WMI_Provider.Common
                 }
                 else
                 {
-                    CustomInformationPersistence.Clear();
+                    AppSettings.SetCustomInformationForIndex(null, index);
                 }
 
                 HpLogger.Log.Verbose("Custom Information Set for failover index: " + index.ToString());

@@ -1,5 +1,6 @@
 using System;
 using ixvevo.Platform.CPR_WMI_Provider.Common.Logs;
+using com.hp.dfm.blackjack.provider.hep.Common.Bios;
 
 namespace ixvevo.Platform.CPR_WMI_Provider.Common.Bios
 {

@@ -1,4 +1,5 @@
 using System;
+using com.hp.dfm.blackjack.provider.hep.Common.Bios;
 
 namespace ixvevo.Platform.CPR_WMI_Provider.Common.Bios
 {

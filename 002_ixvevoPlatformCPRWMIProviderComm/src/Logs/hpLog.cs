@@ -5,6 +5,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Reflection;
 using System.Text;
+using com.hp.dfm.blackjack.provider.hep.Common.Logs;
 
 namespace ixvevo.Platform.CPR_WMI_Provider.Common.Logs
 {

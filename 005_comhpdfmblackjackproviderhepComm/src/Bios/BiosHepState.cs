@@ -1,6 +1,7 @@
 using System;
 using System.Management;
 using com.hp.dfm.blackjack.provider.hep.Common.Logs;
+using ixvevo.OBVIZA.HEP.Bios;
 
 namespace com.hp.dfm.blackjack.provider.hep.Common.Bios
 {

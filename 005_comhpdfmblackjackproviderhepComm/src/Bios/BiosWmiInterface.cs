@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Management;
 using com.hp.dfm.blackjack.provider.hep.Common.Logs;
+using ixvevo.OBVIZA.HEP.Bios;
 
 namespace com.hp.dfm.blackjack.provider.hep.Common.Bios
 {
@@ -142,7 +143,7 @@ namespace com.hp.dfm.blackjack.provider.hep.Common.Bios
                 {
                     HpLogger.Log.Verbose($"Return code: {returnCode} (0x{((uint)returnCode).ToString("X4")})");
 
-                    if (sizeOut != SizeOut.None) // i.e. we're expecting data
+                    if (sizeOut != SizeOut.SIZE_0) // i.e. we're expecting data
                     {
                         // The data is cloned so the caller does not share the WMI array. If Data
                         // is null, Clone throws before the null check below is reached, and the

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Microsoft.Win32;
+using ixvevo.Platform.CPR_WMI_Provider.Common.Logs;
 
 namespace com.hp.dfm.blackjack.provider.hep.Common.Logs
 {

@@ -1,4 +1,5 @@
 using com.hp.dfm.blackjack.provider.hep.Common.Logs;
+using ixvevo.Platform.CPR_WMI_Provider.Common.Logs;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,0 +1,6 @@
+namespace ixvevo.Platform.CPR_WMI_Provider.Common.Bios
+{
+	public class BiosCprState
+	{
+	}
+}
