@@ -1,0 +1,155 @@
+using System;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Xml.Linq;
+using ixvevo.OBVIZA.HEP.Bios;
+using ixvevo.OBVIZA.HEP.Helper;
+using ixvevo.OBVIZA.HEP.WmiBios;
+using Xunit;
+using Hep005 = com.hp.dfm.blackjack.provider.hep.Common.Bios;
+
+namespace PartA
+{
+    /// <summary>Jobs 6 and 7: 005's and 008's BIOS interface over the WMI stand-in, and 008's P21 calls.</summary>
+    public class HepBiosTests
+    {
+        private const string Bios005 = "com.hp.dfm.blackjack.provider.hep.Common.Bios.BiosWmiInterface";
+        private const string Bios008 = "ixvevo.OBVIZA.HEP.Bios.BiosWmiInterface";
+        private const string P21 = "ixvevo.OBVIZA.HEP.WmiBios.P21WmiBios";
+
+        private static IBiosWmiInterface Bios(string type) => (IBiosWmiInterface)Activator.CreateInstance(Env.Type(type));
+
+        private static byte[] Fill(int length, byte value) => Enumerable.Repeat(value, length).ToArray();
+
+        private static uint Number(XAttribute a) =>
+            a.Value.StartsWith("0x") ? Convert.ToUInt32(a.Value.Substring(2), 16) : uint.Parse(a.Value);
+
+        /// <summary>What the stand-in recorded as reaching the device for HEP command type <paramref name="type"/>.</summary>
+        private static XElement Received(string machine, uint type) =>
+            XDocument.Load(machine).Descendants("bioscall")
+                .FirstOrDefault(c => Number(c.Attribute("command")) == 0x20010 && Number(c.Attribute("commandType")) == type)?.Element("received");
+
+        private static byte[] Data(XElement received) => Convert.FromBase64String(received.Value);
+
+        [Fact]
+        public void HepCallsReturnKeptCodeAndDataAndStatesDecode()
+        {
+            string machine = Env.Machine("parta-machine.xml");
+
+            IBiosWmiInterface bios = Bios(Bios005);
+            Assert.True(bios.SupportedSystem);
+            Assert.Equal(0, bios.ExecuteWmiMethod(BiosCommands.Hep, 0, 0, SizeOut.SIZE_1024, out BiosReturnCode code, new byte[0], out byte[] data));
+            Assert.Equal(BiosReturnCode.Success, code);
+            Assert.Equal(1024, data.Length);
+            Assert.Equal("SECU", System.Text.Encoding.ASCII.GetString(Convert.FromBase64String(Received(machine, 0).Attribute("sign").Value)));
+            var state5 = Hep005.BiosHepState.FromBiosBlob(data);
+            Assert.Equal(new object[] { HepActivationState.Activated, (byte)2, (byte)5, (byte)1, (byte)0x0F, (byte)0xC0, (ushort)3, (ushort)1, 65536u, 2048u, 300u, 60u, (byte)0xAB, (byte)0xCD, 600 },
+                new object[] { state5.ActivationState, state5.MajorVersion, state5.MinorVersion, state5.Flags, state5.Capabilities[0], state5.ActivationNonce[0],
+                    state5.HepRestartMax, state5.HepRestartCount, state5.MaxSupportedManifestSize, state5.ManifestSize, state5.Hep1stHeartbeatTimeout,
+                    state5.HepHeartbeatTimeout, state5.Sha256HepTransportPublicKeyModulus[0], state5.SHA256Manifest[0], BitConverter.ToInt32(state5.ForcedShutdownTimeout, 0) });
+
+            bios = Bios(Bios008);
+            Assert.True(bios.SupportedSystem);
+            Assert.Equal(0, bios.ExecuteWmiMethod(BiosCommands.Hep, 0, 0, SizeOut.SIZE_128, out code, new byte[0], out data));
+            Assert.Equal(128, data.Length);
+            var state8 = BiosHepState.FromBiosBlob(data);
+            Assert.Equal(new object[] { HepActivationState.Activated, (byte)5, true, (ushort)3, 2048u, 60u, (byte)0xAB, (byte)0xCD },
+                new object[] { state8.ActivationState, state8.MinorVersion, state8.HepPersistenceEnabledWPBT, state8.HepRestartMax,
+                    state8.ManifestSize, state8.HepHeartbeatTimeout, state8.Sha256HepTransportPublicKeyModulus[0], state8.Reserved[0] });
+
+            Assert.Equal(0, bios.ExecuteWmiMethod(BiosCommands.Hep, 0x10, 0, SizeOut.SIZE_1024, out code, new byte[0], out data));
+            var p21 = P21State.FromBiosBlob(data);
+            Assert.Equal(new object[] { P21ProvisionState.Provisioned, (byte)1, (byte)7, (byte)0x11, (byte)0x22 },
+                new object[] { p21.ProvisionState, p21.MajorVersion, p21.Counter[0], p21.P21Sign[0], p21.P21Kek[0] });
+        }
+
+        [Theory]
+        [InlineData(Bios005)]
+        [InlineData(Bios008)]
+        public void DeviceErrorOrNoOutputGivesNoData(string type)
+        {
+            Env.Machine("parta-machine.xml");
+            IBiosWmiInterface bios = Bios(type);
+            Assert.Equal(0, bios.ExecuteWmiMethod(BiosCommands.Hep, 1, 0, SizeOut.SIZE_1024, out BiosReturnCode code, new byte[0], out byte[] data));
+            Assert.Equal(BiosReturnCode.HepNotActivated, code);
+            Assert.Null(data);
+            Assert.Equal(0, bios.ExecuteWmiMethod(BiosCommands.Hep, 0, 2, SizeOut.SIZE_0, out code, new byte[] { 1, 2 }, out data));
+            Assert.Equal(BiosReturnCode.Success, code);
+            Assert.Null(data);
+        }
+
+        [Theory]
+        [InlineData(Bios005)]
+        [InlineData(Bios008)]
+        public void MachineWithoutBiosInterfaceIsUnsupported(string type)
+        {
+            Env.Machine(null);
+            IBiosWmiInterface bios = Bios(type);
+            Assert.False(bios.SupportedSystem);
+            Assert.Equal(0x35, bios.ExecuteWmiMethod(BiosCommands.Hep, 0, 0, SizeOut.SIZE_1024, out BiosReturnCode code, new byte[0], out byte[] data));
+            Assert.Null(data);
+        }
+
+        [Fact]
+        public void P21CallsSendTheirLayoutsAndReturnTheDeviceCode()
+        {
+            string machine = Env.Machine("parta-machine.xml");
+            object bios = Activator.CreateInstance(Env.Type(P21), new object[] { null });
+
+            var args = new object[] { null };
+            Assert.Equal(BiosReturnCode.Success, Env.Call(bios, null, "GetP21State", args));
+            Assert.Equal(P21ProvisionState.Provisioned, ((P21State)args[0]).ProvisionState);
+
+            byte[] nonce = Fill(256, 1), sign = Fill(256, 2), kek = Fill(256, 3);
+            Assert.Equal(BiosReturnCode.P21AlreadyProvisioned, Env.Call(bios, null, "ProvisionP21PublicKeys", nonce, sign, kek));
+            Assert.Equal("768", Received(machine, 0x11).Attribute("size").Value);
+            Assert.Equal(nonce.Concat(sign).Concat(kek), Data(Received(machine, 0x11)));
+
+            byte[] bap = Fill(10, 4), key = Fill(100, 5);
+            Env.Call(bios, null, "ProvisionP21Kek", bap, key);
+            Assert.Equal(new byte[] { 10 }.Concat(bap).Concat(new byte[54]).Concat(key), Data(Received(machine, 0x11)));
+            Env.Call(bios, null, "ProvisionP21Kek", null, Fill(4031, 6));
+            Assert.Equal(new byte[65].Concat(Fill(4031, 6)), Data(Received(machine, 0x11)));
+
+            byte[] blob = Fill(260, 7), signature = Fill(256, 8);
+            Assert.Equal(BiosReturnCode.Success, Env.Call(bios, null, "UpdateP21SignPublicKey", blob, signature));
+            Assert.Equal(signature.Concat(blob), Data(Received(machine, 0x12)));
+
+            var command = new UpdateDeprovisionP21PublicKeysCommand { TimeStamp = 0x01020304, P21Sign = Fill(256, 9) };
+            Assert.Equal(BiosReturnCode.Success, Env.Call(bios, null, "UpdateDeprovisionP21PublicKeys", command, signature));
+            Assert.Equal("516", Received(machine, 0x12).Attribute("size").Value);
+            Assert.Equal(signature.Concat(new byte[] { 4, 3, 2, 1 }).Concat(command.P21Sign), Data(Received(machine, 0x12)));
+        }
+
+        [Fact]
+        public void P21WrongSizesAreRefused()
+        {
+            string machine = Env.Machine("parta-machine.xml");
+            object bios = Activator.CreateInstance(Env.Type(P21), new object[] { null });
+            Assert.Throws<ArgumentException>(() => Env.Call(bios, null, "ProvisionP21PublicKeys", Fill(255, 1), Fill(256, 1), Fill(256, 1)));
+            Assert.Throws<ArgumentException>(() => Env.Call(bios, null, "ProvisionP21PublicKeys", Fill(256, 1), Fill(257, 1), Fill(256, 1)));
+            Assert.Throws<ArgumentException>(() => Env.Call(bios, null, "ProvisionP21PublicKeys", Fill(256, 1), Fill(256, 1), Fill(0, 1)));
+            Assert.Equal(BiosReturnCode.InvalidDataSize, Env.Call(bios, null, "ProvisionP21Kek", Fill(65, 1), Fill(1, 1)));
+            Assert.Equal(BiosReturnCode.InvalidDataSize, Env.Call(bios, null, "ProvisionP21Kek", null, Fill(4032, 1)));
+            Assert.Equal(BiosReturnCode.InvalidDataSize, Env.Call(bios, null, "UpdateP21SignPublicKey", Fill(259, 1), Fill(256, 1)));
+            Assert.Equal(BiosReturnCode.InvalidDataSize, Env.Call(bios, null, "UpdateP21SignPublicKey", Fill(260, 1), Fill(255, 1)));
+            Assert.Null(Received(machine, 0x11));
+            Assert.Null(Received(machine, 0x12));
+        }
+
+        [Fact]
+        public void ManifestCommandAndPackedStructsHaveDocumentedSizes()
+        {
+            byte[] manifest = new SendManifestCommand { HepCommandWmiKind = 4, TimeStamp = 0x01020304, Manifest = new byte[] { 9, 8, 7 } }.GetBytes();
+            Assert.Equal(new byte[] { 4, 0, 4, 3, 2, 1, 3, 0, 9, 8, 7 }, manifest);
+            Assert.Throws<Exception>(() => new SendManifestCommand().GetBytes());
+
+            byte[] provision = ByteHelper.GetBytes(new ProvisionHepCommand { SignedActivationNonce = Fill(256, 1), HepTransportMod = Fill(256, 2),
+                HEP1stHeartbeatTimeout = 300, HEPHeartbeatTimeout = 60, HEPRestartMax = 3, EnableWPBT = true });
+            Assert.Equal(523, provision.Length);
+            Assert.Equal(new byte[] { 2, 44, 1, 0, 0, 60, 0, 0, 0, 3, 0, 1 }, provision.Skip(511));
+            Assert.Equal(new[] { 6, 38, 260 }, new[] { Marshal.SizeOf(typeof(DeactivateHepCommand)),
+                Marshal.SizeOf(typeof(SendManifestInfoCommand)), Marshal.SizeOf(typeof(UpdateDeprovisionP21PublicKeysCommand)) });
+        }
+    }
+}
