@@ -1,4 +1,5 @@
 using com.hp.dfm.bioswmi;
+using com.hp.dfm.bioswmi.Models;
 using com.hp.siam.contracts;
 using com.hp.siam.core;
 using com.hp.siam.models;

@@ -27,7 +27,7 @@ namespace IXVEVO.Logging.Serilog
             string filePath = options["logging:filePath"];
             if (string.Equals(options["logging:destination"], "Files", StringComparison.OrdinalIgnoreCase) && !string.IsNullOrEmpty(filePath))
             {
-                configuration = configuration.WriteTo.File(filePath, shared: true);
+                configuration = configuration.WriteTo.File(filePath);
             }
 
             Log.CloseAndFlush();
