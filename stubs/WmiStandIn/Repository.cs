@@ -53,7 +53,9 @@ namespace System.Management
                 {
                     doc.Save(writer);
                 }
-                File.WriteAllBytes(path, stream.ToArray());
+                // XmlWriter writes empty elements as <x />; keep the file's hand-written <x/> form.
+                string text = Regex.Replace(Encoding.UTF8.GetString(stream.ToArray()), @"(<[A-Za-z_][^<>]*?) />", "$1/>");
+                File.WriteAllText(path, text, new UTF8Encoding(false));
             }
         }
 
@@ -435,7 +437,7 @@ namespace System.Management
             XElement setting = ns.Elements("instance").FirstOrDefault(
                 i => IsA(ns, (string)i.Attribute("class"), "HP_BIOSSetting")
                      && i.Elements("property").Any(p => string.Equals((string)p.Attribute("name"), "Name", StringComparison.OrdinalIgnoreCase)
-                                                        && p.Value == name));
+                                                        && string.Equals(p.Value, name, StringComparison.OrdinalIgnoreCase)));
             var result = Parameters(target);
             if (setting == null)
             {
