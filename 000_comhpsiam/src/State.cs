@@ -10,7 +10,7 @@ namespace com.hp.siam
     /// managed mode. Registration and managed mode are kept in the registry under
     /// HKLM\SOFTWARE\HP\SIAM, so managed mode outlives the process.
     /// </summary>
-    public static class State
+    public static partial class State
     {
         internal const string SiamKeyPath = @"SOFTWARE\HP\SIAM";
         internal const string ProvidersKeyPath = SiamKeyPath + @"\Providers";
