@@ -369,6 +369,7 @@ namespace com.hp.siam.biosconfig
             if (wmiBAPEnabled)
             {
                 string strValidSettingName = "";
+                string strRequestSettingName = sSettingName;
 
                 // This starts as a failure so that, if no BEAM parameter names a setting present
                 // on this platform, the reply says it is not supported.
@@ -418,6 +419,10 @@ namespace com.hp.siam.biosconfig
                 if (strValidSettingName != "")
                 {
                     sSettingName = strValidSettingName;
+                }
+                else
+                {
+                    sSettingName = strRequestSettingName;
                 }
             }
             else
