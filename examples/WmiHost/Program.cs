@@ -114,7 +114,7 @@ static class Program
         if (!method.IsStatic)
         {
             if (key.Length == 0 && !IsSingleton(type))
-                throw new ArgumentException(task + " runs on an instance: call " + type.Name + "=<key> " + task);
+                throw new ArgumentException(task + " runs on an instance: call <Class>=<key> " + task);
             target = Bind(type, key);
         }
         ParameterInfo[] parameters = method.GetParameters();
