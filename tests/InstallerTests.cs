@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace PartA
@@ -17,9 +18,10 @@ namespace PartA
                 .Select(t => t.FullName).ToArray();
             Assert.Contains("EasyCleanReportsProvider.EasyCleanReportProviderClassInstaller", installers);
 
-            string log = System.IO.Path.Combine(Env.TempDir(), "install.log");
-            var start = new ProcessStartInfo("mono", "/usr/lib/mono/4.5/installutil.exe /logfile=" + log + " \"" + Env.Providers.Location + "\"")
+            // installutil takes an argument that starts with '/' for an option, so the path is relative
+            var start = new ProcessStartInfo("mono", "/usr/lib/mono/4.5/installutil.exe Providers.dll")
             {
+                WorkingDirectory = System.IO.Path.GetDirectoryName(new Uri(Env.Providers.CodeBase).LocalPath),   // not the shadow copy
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
@@ -29,8 +31,8 @@ namespace PartA
                 string output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
                 p.WaitForExit();
                 Assert.True(p.ExitCode == 0, output);
-                foreach (string installer in installers)
-                    Assert.Contains(installer, output);
+                // Mono's installutil traces each installer's steps
+                Assert.True(installers.Length == Regex.Matches(output, "OnCommitted").Count, output);
             }
         }
     }

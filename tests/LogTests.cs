@@ -14,12 +14,6 @@ namespace PartA
     /// <summary>Jobs 8 and 9: the file logs of 002, 005 and 008 and 008's EventLogger.</summary>
     public class LogTests
     {
-        static LogTests()
-        {
-            // Only takes effect when no test touched a logger before; the tests read each listener's own path.
-            Environment.SetEnvironmentVariable("appdata", Env.TempDir());
-        }
-
         private static string FilePath(object listener) =>
             (string)listener.GetType().GetField("m_sLogFilePath", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(listener);
 
@@ -32,7 +26,7 @@ namespace PartA
             object log = Env.Type(logger).GetProperty("Log").GetValue(null);
             object listener = ((System.Collections.IList)log.GetType().GetField("Listeners").GetValue(log))[0];
             string path = FilePath(listener);
-            Assert.EndsWith(@"hpqlog\" + file, path);
+            Assert.Equal(Environment.GetEnvironmentVariable("appdata") + @"\hpqlog\" + file, path);
 
             string message = "line " + Guid.NewGuid();
             log.GetType().GetMethod("Information", new[] { typeof(string), typeof(object[]) }).Invoke(log, new object[] { "{0}", new object[] { message } });

@@ -3,11 +3,28 @@ using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    internal sealed class ModuleInitializerAttribute : Attribute { }
+}
+
 namespace PartA
 {
     /// <summary>Shared by the part A tests (002, 003, 005, 008 library): temp folders, env vars, internal members.</summary>
     internal static class Env
     {
+        /// <summary>
+        /// Before any test runs: the loggers' files go to %appdata%\hpqlog, fixed on their first line, so appdata
+        /// names a temp folder from the start (an unset variable would leave a literal %appdata% folder).
+        /// </summary>
+        [ModuleInitializer]
+        internal static void SetAppData()
+        {
+            if (Environment.GetEnvironmentVariable("appdata") == null)
+                Environment.SetEnvironmentVariable("appdata", TempDir());
+        }
+
         public static readonly Assembly Providers = typeof(EasyCleanReportsProvider.Constants).Assembly;
 
         public static string TempDir()
