@@ -111,7 +111,7 @@ namespace BiosConfig
             List<XElement> items = Items(xml);
             Assert.Equal((0, "Virtualization Technology"), (Code(items[0]), (string)items[0].Attribute("name")));
             Assert.Equal("Enable", Stored("Virtualization Technology", "CurrentValue"));
-            Assert.Equal(((int)ItemDispositionCode.GenericFailure, 1), (Code(items[1]), (int)items[1].Attribute("subcode")));
+            Assert.Equal(((int)ItemDispositionCode.GenericFailure, 1, "WakeOnLan"), (Code(items[1]), (int)items[1].Attribute("subcode"), (string)items[1].Attribute("name")));
             Assert.Equal(((int)ItemDispositionCode.PF_INVALID_STATE, -4), (Code(items[2]), (int)items[2].Attribute("subcode")));
             Assert.Equal("7", Stored("BIOS Power-On Hour", "Value"));
         }
