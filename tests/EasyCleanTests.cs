@@ -9,28 +9,22 @@ using Xunit;
 
 namespace PartA
 {
-    /// <summary>Job 1: the HPEC class reads %PROGRAMDATA%\MellaDor\IXVEVO Easy Clean\EasyCleanReportingEntries.xml.</summary>
+    /// <summary>Job 1: HPEC lists %PROGRAMDATA%\MellaDor\IXVEVO Easy Clean\EasyCleanReportingEntries.xml.</summary>
     public class EasyCleanTests
     {
-        private static string Entry(string host, string start, string end, string duration, string termination) =>
-            "<EasyCleanReportEntry><HostName>" + host + "</HostName>" +
-            "<SanitizationStartDateTime>" + start + "</SanitizationStartDateTime>" +
-            "<SanitizationEndDateTime>" + end + "</SanitizationEndDateTime>" +
-            "<SanitizationDuration>" + duration + "</SanitizationDuration>" +
-            "<SanitizationInvokedBy_UserName>alice</SanitizationInvokedBy_UserName>" +
-            "<SanitizationInvocationMethod>START_MENU_OR_TILE_OR_TASKBAR</SanitizationInvocationMethod>" +
-            "<SanitizationTerminationMethod>" + termination + "</SanitizationTerminationMethod></EasyCleanReportEntry>";
+        private static string Entry(string host, string start, string end, string termination) =>
+            $"<EasyCleanReportEntry><HostName>{host}</HostName><SanitizationStartDateTime>{start}</SanitizationStartDateTime>" +
+            $"<SanitizationEndDateTime>{end}</SanitizationEndDateTime><SanitizationDuration>90</SanitizationDuration>" +
+            "<SanitizationInvokedBy_UserName>alice</SanitizationInvokedBy_UserName><SanitizationInvocationMethod>START_MENU_OR_TILE_OR_TASKBAR" +
+            $"</SanitizationInvocationMethod><SanitizationTerminationMethod>{termination}</SanitizationTerminationMethod></EasyCleanReportEntry>";
 
-        /// <summary>Writes the reports file under a fresh ProgramData and returns that folder.</summary>
-        private static string ReportsFile(string content)
+        private static void ReportsFile(string content)
         {
             string programData = Env.TempDir();
             Env.SetProgramData(programData);
-            string dir = Path.Combine(programData, "MellaDor", "IXVEVO Easy Clean");
-            Directory.CreateDirectory(dir);
+            string dir = Directory.CreateDirectory(Path.Combine(programData, "MellaDor", "IXVEVO Easy Clean")).FullName;
             if (content != null)
                 File.WriteAllText(Path.Combine(dir, "EasyCleanReportingEntries.xml"), content);
-            return programData;
         }
 
         [Fact]
@@ -40,21 +34,18 @@ namespace PartA
             Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
             try
             {
-                ReportsFile("<?xml version=\"1.0\"?><EasyCleanReportEntries><EasyCleanReportEntryList>" +
-                    Entry("PC-1", "2024-03-01T13:05:00", "2024-03-01T13:06:30", "90", "SANITIZATION_TIMER_EXPIRED") +
-                    Entry("PC-2", "2024-03-02T08:00:00", "2024-03-02T08:00:10", "10", "KEYBOARD_SHORTCUT_COMBINATION") +
+                ReportsFile("<EasyCleanReportEntries><EasyCleanReportEntryList>" +
+                    Entry("PC-1", "2024-03-01T13:05:00", "2024-03-01T13:06:30", "SANITIZATION_TIMER_EXPIRED") +
+                    Entry("PC-2", "2024-03-02T08:00:00", "2024-03-02T08:00:10", "KEYBOARD_SHORTCUT_COMBINATION") +
                     "</EasyCleanReportEntryList></EasyCleanReportEntries>");
 
                 var all = EasyCleanReportData.GetInstances().Cast<EasyCleanReportData>().ToList();
                 Assert.Equal(new[] { "PC-1", "PC-2" }, all.Select(d => d.Host_Name));
-                EasyCleanReportData first = all[0];
-                string id = new DateTime(2024, 3, 1, 13, 5, 0).Ticks.ToString() + new DateTime(2024, 3, 1, 13, 6, 30).Ticks.ToString();
-                Assert.Equal(id, first.Easy_Clean_Report_Data_ID);
-                Assert.Equal(new[] { "2024-03-01", "01:05:00 PM", "2024-03-01", "01:06:30 PM", "90", "alice",
-                        "START_MENU_OR_TILE_OR_TASKBAR", "SANITIZATION_TIMER_EXPIRED" },
-                    new[] { first.Sanitization_Start_Date, first.Sanitization_Start_Time, first.Sanitization_End_Date,
-                        first.Sanitization_End_Time, first.Sanitization_Duration_In_Seconds, first.Sanitization_Invoked_By_User_Name,
-                        first.Sanitization_Invocation_Method, first.Sanitization_Termination_Method });
+                EasyCleanReportData e = all[0];
+                Assert.Equal(new[] { new DateTime(2024, 3, 1, 13, 5, 0).Ticks + "" + new DateTime(2024, 3, 1, 13, 6, 30).Ticks,
+                        "2024-03-01", "01:05:00 PM", "2024-03-01", "01:06:30 PM", "90", "alice", "START_MENU_OR_TILE_OR_TASKBAR", "SANITIZATION_TIMER_EXPIRED" },
+                    new[] { e.Easy_Clean_Report_Data_ID, e.Sanitization_Start_Date, e.Sanitization_Start_Time, e.Sanitization_End_Date, e.Sanitization_End_Time,
+                        e.Sanitization_Duration_In_Seconds, e.Sanitization_Invoked_By_User_Name, e.Sanitization_Invocation_Method, e.Sanitization_Termination_Method });
 
                 Assert.Equal("PC-2", EasyCleanReportData.GetInstance(all[1].Easy_Clean_Report_Data_ID).Host_Name);
                 Assert.Throws<InstanceNotFoundException>(() => EasyCleanReportData.GetInstance("123"));

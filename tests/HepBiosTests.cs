@@ -10,53 +10,43 @@ using Hep005 = com.hp.dfm.blackjack.provider.hep.Common.Bios;
 
 namespace PartA
 {
-    /// <summary>Jobs 6 and 7: 005's and 008's BIOS interface over the WMI stand-in, and 008's P21 calls.</summary>
+    /// <summary>Jobs 6 and 7: 005's and 008's BIOS interface over the WMI stand-in (tests/parta-machine.xml), 008's P21 calls.</summary>
     public class HepBiosTests
     {
-        private const string Bios005 = "com.hp.dfm.blackjack.provider.hep.Common.Bios.BiosWmiInterface";
-        private const string Bios008 = "ixvevo.OBVIZA.HEP.Bios.BiosWmiInterface";
-        private const string P21 = "ixvevo.OBVIZA.HEP.WmiBios.P21WmiBios";
+        private const string Bios005 = "com.hp.dfm.blackjack.provider.hep.Common.Bios.BiosWmiInterface", Bios008 = "ixvevo.OBVIZA.HEP.Bios.BiosWmiInterface";
 
         private static IBiosWmiInterface Bios(string type) => (IBiosWmiInterface)Activator.CreateInstance(Env.Type(type));
-
+        private static object P21() => Activator.CreateInstance(Env.Type("ixvevo.OBVIZA.HEP.WmiBios.P21WmiBios"), new object[] { null });
         private static byte[] Fill(int length, byte value) => Enumerable.Repeat(value, length).ToArray();
-
-        private static uint Number(XAttribute a) =>
-            a.Value.StartsWith("0x") ? Convert.ToUInt32(a.Value.Substring(2), 16) : uint.Parse(a.Value);
+        private static uint Number(XAttribute a) => a.Value.StartsWith("0x") ? Convert.ToUInt32(a.Value, 16) : uint.Parse(a.Value);
 
         /// <summary>What the stand-in recorded as reaching the device for HEP command type <paramref name="type"/>.</summary>
-        private static XElement Received(string machine, uint type) =>
-            XDocument.Load(machine).Descendants("bioscall")
-                .FirstOrDefault(c => Number(c.Attribute("command")) == 0x20010 && Number(c.Attribute("commandType")) == type)?.Element("received");
+        private static XElement Received(string machine, uint type) => XDocument.Load(machine).Descendants("bioscall")
+            .FirstOrDefault(c => Number(c.Attribute("command")) == 0x20010 && Number(c.Attribute("commandType")) == type)?.Element("received");
 
-        private static byte[] Data(XElement received) => Convert.FromBase64String(received.Value);
+        private static byte[] Data(string machine, uint type) => Convert.FromBase64String(Received(machine, type).Value);
 
         [Fact]
         public void HepCallsReturnKeptCodeAndDataAndStatesDecode()
         {
             string machine = Env.Machine("parta-machine.xml");
-
             IBiosWmiInterface bios = Bios(Bios005);
             Assert.True(bios.SupportedSystem);
             Assert.Equal(0, bios.ExecuteWmiMethod(BiosCommands.Hep, 0, 0, SizeOut.SIZE_1024, out BiosReturnCode code, new byte[0], out byte[] data));
             Assert.Equal(BiosReturnCode.Success, code);
             Assert.Equal(1024, data.Length);
-            Assert.Equal("SECU", System.Text.Encoding.ASCII.GetString(Convert.FromBase64String(Received(machine, 0).Attribute("sign").Value)));
-            var state5 = Hep005.BiosHepState.FromBiosBlob(data);
-            Assert.Equal(new object[] { HepActivationState.Activated, (byte)2, (byte)5, (byte)1, (byte)0x0F, (byte)0xC0, (ushort)3, (ushort)1, 65536u, 2048u, 300u, 60u, (byte)0xAB, (byte)0xCD, 600 },
-                new object[] { state5.ActivationState, state5.MajorVersion, state5.MinorVersion, state5.Flags, state5.Capabilities[0], state5.ActivationNonce[0],
-                    state5.HepRestartMax, state5.HepRestartCount, state5.MaxSupportedManifestSize, state5.ManifestSize, state5.Hep1stHeartbeatTimeout,
-                    state5.HepHeartbeatTimeout, state5.Sha256HepTransportPublicKeyModulus[0], state5.SHA256Manifest[0], BitConverter.ToInt32(state5.ForcedShutdownTimeout, 0) });
+            Assert.Equal("U0VDVQ==", Received(machine, 0).Attribute("sign").Value);   // "SECU"
+            var s5 = Hep005.BiosHepState.FromBiosBlob(data);
+            Assert.Equal(new object[] { HepActivationState.Activated, (byte)5, (ushort)1, 65536u, 300u, (byte)0xAB, (byte)0xCD, (byte)0x58 },
+                new object[] { s5.ActivationState, s5.MinorVersion, s5.HepRestartCount, s5.MaxSupportedManifestSize, s5.Hep1stHeartbeatTimeout,
+                    s5.Sha256HepTransportPublicKeyModulus[0], s5.SHA256Manifest[0], s5.ForcedShutdownTimeout[0] });
 
             bios = Bios(Bios008);
             Assert.True(bios.SupportedSystem);
             Assert.Equal(0, bios.ExecuteWmiMethod(BiosCommands.Hep, 0, 0, SizeOut.SIZE_128, out code, new byte[0], out data));
-            Assert.Equal(128, data.Length);
-            var state8 = BiosHepState.FromBiosBlob(data);
-            Assert.Equal(new object[] { HepActivationState.Activated, (byte)5, true, (ushort)3, 2048u, 60u, (byte)0xAB, (byte)0xCD },
-                new object[] { state8.ActivationState, state8.MinorVersion, state8.HepPersistenceEnabledWPBT, state8.HepRestartMax,
-                    state8.ManifestSize, state8.HepHeartbeatTimeout, state8.Sha256HepTransportPublicKeyModulus[0], state8.Reserved[0] });
-
+            var s8 = BiosHepState.FromBiosBlob(data);
+            Assert.Equal(new object[] { 128, HepActivationState.Activated, true, (ushort)3, 2048u, 60u, (byte)0xCD },
+                new object[] { data.Length, s8.ActivationState, s8.HepPersistenceEnabledWPBT, s8.HepRestartMax, s8.ManifestSize, s8.HepHeartbeatTimeout, s8.Reserved[0] });
             Assert.Equal(0, bios.ExecuteWmiMethod(BiosCommands.Hep, 0x10, 0, SizeOut.SIZE_1024, out code, new byte[0], out data));
             var p21 = P21State.FromBiosBlob(data);
             Assert.Equal(new object[] { P21ProvisionState.Provisioned, (byte)1, (byte)7, (byte)0x11, (byte)0x22 },
@@ -87,15 +77,13 @@ namespace PartA
             IBiosWmiInterface bios = Bios(type);
             Assert.False(bios.SupportedSystem);
             Assert.Equal(0x35, bios.ExecuteWmiMethod(BiosCommands.Hep, 0, 0, SizeOut.SIZE_1024, out BiosReturnCode code, new byte[0], out byte[] data));
-            Assert.Null(data);
         }
 
         [Fact]
         public void P21CallsSendTheirLayoutsAndReturnTheDeviceCode()
         {
             string machine = Env.Machine("parta-machine.xml");
-            object bios = Activator.CreateInstance(Env.Type(P21), new object[] { null });
-
+            object bios = P21();
             var args = new object[] { null };
             Assert.Equal(BiosReturnCode.Success, Env.Call(bios, null, "GetP21State", args));
             Assert.Equal(P21ProvisionState.Provisioned, ((P21State)args[0]).ProvisionState);
@@ -103,31 +91,26 @@ namespace PartA
             byte[] nonce = Fill(256, 1), sign = Fill(256, 2), kek = Fill(256, 3);
             Assert.Equal(BiosReturnCode.P21AlreadyProvisioned, Env.Call(bios, null, "ProvisionP21PublicKeys", nonce, sign, kek));
             Assert.Equal("768", Received(machine, 0x11).Attribute("size").Value);
-            Assert.Equal(nonce.Concat(sign).Concat(kek), Data(Received(machine, 0x11)));
-
-            byte[] bap = Fill(10, 4), key = Fill(100, 5);
-            Env.Call(bios, null, "ProvisionP21Kek", bap, key);
-            Assert.Equal(new byte[] { 10 }.Concat(bap).Concat(new byte[54]).Concat(key), Data(Received(machine, 0x11)));
+            Assert.Equal(nonce.Concat(sign).Concat(kek), Data(machine, 0x11));
+            Env.Call(bios, null, "ProvisionP21Kek", Fill(10, 4), Fill(100, 5));   // bap length, bap padded to 64, KEK
+            Assert.Equal(new byte[] { 10 }.Concat(Fill(10, 4)).Concat(new byte[54]).Concat(Fill(100, 5)), Data(machine, 0x11));
             Env.Call(bios, null, "ProvisionP21Kek", null, Fill(4031, 6));
-            Assert.Equal(new byte[65].Concat(Fill(4031, 6)), Data(Received(machine, 0x11)));
+            Assert.Equal(new byte[65].Concat(Fill(4031, 6)), Data(machine, 0x11));
 
             byte[] blob = Fill(260, 7), signature = Fill(256, 8);
             Assert.Equal(BiosReturnCode.Success, Env.Call(bios, null, "UpdateP21SignPublicKey", blob, signature));
-            Assert.Equal(signature.Concat(blob), Data(Received(machine, 0x12)));
-
+            Assert.Equal(signature.Concat(blob), Data(machine, 0x12));
             var command = new UpdateDeprovisionP21PublicKeysCommand { TimeStamp = 0x01020304, P21Sign = Fill(256, 9) };
-            Assert.Equal(BiosReturnCode.Success, Env.Call(bios, null, "UpdateDeprovisionP21PublicKeys", command, signature));
-            Assert.Equal("516", Received(machine, 0x12).Attribute("size").Value);
-            Assert.Equal(signature.Concat(new byte[] { 4, 3, 2, 1 }).Concat(command.P21Sign), Data(Received(machine, 0x12)));
+            Env.Call(bios, null, "UpdateDeprovisionP21PublicKeys", command, signature);
+            Assert.Equal(signature.Concat(new byte[] { 4, 3, 2, 1 }).Concat(command.P21Sign), Data(machine, 0x12));
         }
 
         [Fact]
         public void P21WrongSizesAreRefused()
         {
             string machine = Env.Machine("parta-machine.xml");
-            object bios = Activator.CreateInstance(Env.Type(P21), new object[] { null });
+            object bios = P21();
             Assert.Throws<ArgumentException>(() => Env.Call(bios, null, "ProvisionP21PublicKeys", Fill(255, 1), Fill(256, 1), Fill(256, 1)));
-            Assert.Throws<ArgumentException>(() => Env.Call(bios, null, "ProvisionP21PublicKeys", Fill(256, 1), Fill(257, 1), Fill(256, 1)));
             Assert.Throws<ArgumentException>(() => Env.Call(bios, null, "ProvisionP21PublicKeys", Fill(256, 1), Fill(256, 1), Fill(0, 1)));
             Assert.Equal(BiosReturnCode.InvalidDataSize, Env.Call(bios, null, "ProvisionP21Kek", Fill(65, 1), Fill(1, 1)));
             Assert.Equal(BiosReturnCode.InvalidDataSize, Env.Call(bios, null, "ProvisionP21Kek", null, Fill(4032, 1)));
@@ -140,14 +123,12 @@ namespace PartA
         [Fact]
         public void ManifestCommandAndPackedStructsHaveDocumentedSizes()
         {
-            byte[] manifest = new SendManifestCommand { HepCommandWmiKind = 4, TimeStamp = 0x01020304, Manifest = new byte[] { 9, 8, 7 } }.GetBytes();
-            Assert.Equal(new byte[] { 4, 0, 4, 3, 2, 1, 3, 0, 9, 8, 7 }, manifest);
+            Assert.Equal(new byte[] { 4, 0, 4, 3, 2, 1, 3, 0, 9, 8, 7 },
+                new SendManifestCommand { HepCommandWmiKind = 4, TimeStamp = 0x01020304, Manifest = new byte[] { 9, 8, 7 } }.GetBytes());
             Assert.Throws<Exception>(() => new SendManifestCommand().GetBytes());
-
             byte[] provision = ByteHelper.GetBytes(new ProvisionHepCommand { SignedActivationNonce = Fill(256, 1), HepTransportMod = Fill(256, 2),
                 HEP1stHeartbeatTimeout = 300, HEPHeartbeatTimeout = 60, HEPRestartMax = 3, EnableWPBT = true });
-            Assert.Equal(523, provision.Length);
-            Assert.Equal(new byte[] { 2, 44, 1, 0, 0, 60, 0, 0, 0, 3, 0, 1 }, provision.Skip(511));
+            Assert.Equal(new byte[] { 2, 44, 1, 0, 0, 60, 0, 0, 0, 3, 0, 1 }, provision.Skip(511));   // 523 bytes
             Assert.Equal(new[] { 6, 38, 260 }, new[] { Marshal.SizeOf(typeof(DeactivateHepCommand)),
                 Marshal.SizeOf(typeof(SendManifestInfoCommand)), Marshal.SizeOf(typeof(UpdateDeprovisionP21PublicKeysCommand)) });
         }

@@ -1,10 +1,9 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Text.RegularExpressions;
 using ixvevo.OBVIZA.HEP.Logger;
 using Microsoft.Win32;
 using Xunit;
@@ -14,9 +13,6 @@ namespace PartA
     /// <summary>Jobs 8 and 9: the file logs of 002, 005 and 008 and 008's EventLogger.</summary>
     public class LogTests
     {
-        private static string FilePath(object listener) =>
-            (string)listener.GetType().GetField("m_sLogFilePath", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(listener);
-
         [Theory]
         [InlineData("ixvevo.Platform.CPR_WMI_Provider.Common.Logs.HpLogger", "com.hp.dfm.provider.cpr.log")]
         [InlineData("com.hp.dfm.blackjack.provider.hep.Common.Logs.HpLogger", "com.hp.dfm.provider.hep.log")]
@@ -24,8 +20,8 @@ namespace PartA
         public void EachLoggerWritesItsOwnFile(string logger, string file)
         {
             object log = Env.Type(logger).GetProperty("Log").GetValue(null);
-            object listener = ((System.Collections.IList)log.GetType().GetField("Listeners").GetValue(log))[0];
-            string path = FilePath(listener);
+            object listener = ((IList)log.GetType().GetField("Listeners").GetValue(log))[0];
+            string path = (string)listener.GetType().GetField("m_sLogFilePath", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(listener);
             Assert.Equal(Environment.GetEnvironmentVariable("appdata") + @"\hpqlog\" + file, path);
 
             string message = "line " + Guid.NewGuid();
@@ -39,7 +35,7 @@ namespace PartA
         }
 
         [Theory]
-        [InlineData("com.hp.dfm.blackjack.provider.hep.Common.Logs.LogListenerFile")]
+        [InlineData("com.hp.dfm.blackjack.provider.hep.Common.Logs.LogListenerFile")]   // 002's and 005's
         [InlineData("ixvevo.OBVIZA.HEP.Logger.LogListenerFile")]
         public void FilePastTheLimitRollsOver(string listenerType)
         {
@@ -53,13 +49,11 @@ namespace PartA
                 Type type = Env.Type(listenerType);
                 object level = Enum.Parse(type.GetField("level").FieldType, "Information");
                 object listener = Activator.CreateInstance(type, level, "PartA Log Test", "MinLogLevel", "roll.log");
-                MethodInfo write = type.GetMethod("WriteLine");
                 for (int i = 0; i < 30; i++)
-                    write.Invoke(listener, new object[] { level, DateTime.Now, 1, "C::M{void()}", "message " + i + new string('x', 100) });
+                    type.GetMethod("WriteLine").Invoke(listener, new object[] { level, DateTime.Now, 1, "C::M{void()}", "message " + i + new string('x', 100) });
 
                 string dir = Path.Combine(Environment.GetEnvironmentVariable("appdata"), "hpqlog");
-                string rolled = File.ReadAllText(Path.Combine(dir, "roll_0001.log"));
-                Assert.Contains("message 0", rolled);
+                Assert.Contains("message 0x", File.ReadAllText(Path.Combine(dir, "roll_0001.log")));
                 Assert.Contains("|00000001|Information|C::M{void()}|message 29", File.ReadAllText(Path.Combine(dir, "roll.log")));
             }
             finally
@@ -73,21 +67,20 @@ namespace PartA
         [InlineData(EventLogEntryType.Error, "Critical")]
         [InlineData(EventLogEntryType.Warning, "Warning")]
         [InlineData(EventLogEntryType.Information, "Info")]
-        [InlineData(EventLogEntryType.SuccessAudit, "")]
+        [InlineData(EventLogEntryType.SuccessAudit, null)]
         public void EventLoggerWritesAndRaisesItsEvents(EventLogEntryType severity, string raised)
         {
             string folder = Path.Combine(Path.GetTempPath(), "parta-eventlog");
             Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + folder);
             var seen = new List<string>();
             EventLogger logger = EventLogger.Instance;
-            EventLogger.logMessage all = m => seen.Add("Logged " + m), critical = m => seen.Add("Critical"),
-                warning = m => seen.Add("Warning"), info = m => seen.Add("Info");
+            EventLogger.logMessage all = m => seen.Add(m), critical = m => seen.Add("Critical"), warning = m => seen.Add("Warning"), info = m => seen.Add("Info");
             logger.Logged += all; logger.LoggedCritical += critical; logger.LoggedWarning += warning; logger.LoggedInfo += info;
             try
             {
                 string message = "event " + Guid.NewGuid();
                 logger.Log(message, severity, 42);
-                Assert.Equal(new[] { "Logged " + message, raised }.Where(s => s != ""), seen);
+                Assert.Equal(new[] { message, raised }.Where(s => s != null), seen);
                 Assert.Contains(Directory.GetFiles(folder, "*.log", SearchOption.AllDirectories), f => File.ReadAllText(f).Contains(message));
             }
             finally
