@@ -44,6 +44,8 @@ namespace BiosConfig
             State.IsManaged = _wasManaged;
             State.wmi.EncodedBap = "";
             WinRegistry.Delete(RegistryHive.LocalMachine, PathsKey, "BcuBinaryPath");
+            Log.CloseAndFlush();
+            Directory.Delete(_dir, true);
         }
 
         private static string TestsDir([System.Runtime.CompilerServices.CallerFilePath] string caller = "") => Path.GetDirectoryName(caller);
