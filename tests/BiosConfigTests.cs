@@ -25,6 +25,7 @@ namespace BiosConfig
         private readonly string _dir;
         private readonly string _machine;
         private readonly bool _wasManaged;
+        private readonly object _toolPath = WinRegistry.Read(RegistryHive.LocalMachine, PathsKey, "BcuBinaryPath");
 
         public BiosConfigTests()
         {
@@ -43,7 +44,10 @@ namespace BiosConfig
         {
             State.IsManaged = _wasManaged;
             State.wmi.EncodedBap = "";
-            WinRegistry.Delete(RegistryHive.LocalMachine, PathsKey, "BcuBinaryPath");
+            if (_toolPath == null)
+                WinRegistry.Delete(RegistryHive.LocalMachine, PathsKey, "BcuBinaryPath");
+            else
+                WinRegistry.Write(RegistryHive.LocalMachine, PathsKey, "BcuBinaryPath", _toolPath);
             Log.CloseAndFlush();
             Directory.Delete(_dir, true);
         }
