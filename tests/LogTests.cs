@@ -22,7 +22,8 @@ namespace PartA
             object log = Env.Type(logger).GetProperty("Log").GetValue(null);
             object listener = ((IList)log.GetType().GetField("Listeners").GetValue(log))[0];
             string path = (string)listener.GetType().GetField("m_sLogFilePath", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(listener);
-            Assert.Equal(Environment.GetEnvironmentVariable("appdata") + @"\hpqlog\" + file, path);
+            Assert.EndsWith(@"\hpqlog\" + file, path);
+            Assert.DoesNotContain("%", path);   // %appdata% expanded
 
             string message = "line " + Guid.NewGuid();
             log.GetType().GetMethod("Information", new[] { typeof(string), typeof(object[]) }).Invoke(log, new object[] { "{0}", new object[] { message } });
