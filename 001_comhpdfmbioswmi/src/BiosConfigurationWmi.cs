@@ -35,7 +35,7 @@ namespace com.hp.dfm.bioswmi
         /// <summary>
         /// Returns the first HP_BIOSSetting instance whose Name equals sName, or null.
         /// </summary>
-        private ManagementObject GetBiosSettingObject(string sName)
+        internal ManagementObject GetBiosSettingObject(string sName)
             {
             string sEscapedName = (null == sName) ? null : sName.Replace("\\", "\\\\").Replace("'", "\\'");
             ObjectQuery query = new ObjectQuery(String.Format(GET_SETTING_QUERY_FMT, sEscapedName));

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Management;
+using com.hp.dfm.bioswmi;
 using Serilog;
 
 namespace IXVEVO.Manageability.BiosAlias
@@ -13,7 +14,6 @@ namespace IXVEVO.Manageability.BiosAlias
     public static class AliasUtils
     {
         private const string BIOS_NAMESPACE = @"root\HP\InstrumentedBIOS";
-        private const string SETTING_QUERY_FMT = "SELECT * FROM HP_BIOSSetting WHERE Name = '{0}'";
 
         /// <summary>
         /// Returns the native name for an alias: the first of its settings present on this machine,
@@ -71,9 +71,7 @@ namespace IXVEVO.Manageability.BiosAlias
             }
             try
             {
-                string query = string.Format(SETTING_QUERY_FMT, nativeName.Replace("\\", "\\\\").Replace("'", "\\'"));
-                var searcher = new ManagementObjectSearcher(BIOS_NAMESPACE, query);
-                return searcher.Get().Count > 0;
+                return new BiosConfigurationWmi(null, BIOS_NAMESPACE).GetBiosSettingObject(nativeName) != null;
             }
             catch (ManagementException e)
             {

@@ -13,7 +13,6 @@ namespace com.hp.dfm.bioswmi.Models
     {
         private const string BIOS_NAMESPACE = @"root\HP\InstrumentedBIOS";
         private const string ALL_SETTINGS_QUERY = "SELECT * FROM HP_BIOSSetting";
-        private const string SETTING_QUERY_FMT = "SELECT * FROM HP_BIOSSetting WHERE Name = '{0}'";
         private const string SETUP_PASSWORD = "Setup Password";
         private const string TAGGED_PASSWORD_PREFIX = "<utf-16/>";
 
@@ -57,9 +56,8 @@ namespace com.hp.dfm.bioswmi.Models
             }
             else
             {
-                string escapedName = (name ?? string.Empty).Replace("\\", "\\\\").Replace("'", "\\'");
-                var searcher = new ManagementObjectSearcher(BIOS_NAMESPACE, string.Format(SETTING_QUERY_FMT, escapedName));
-                foreach (ManagementObject mo in searcher.Get())
+                ManagementObject mo = new BiosConfigurationWmi(null, BIOS_NAMESPACE).GetBiosSettingObject(name);
+                if (mo != null)
                 {
                     return FromManagementObject(mo);
                 }
