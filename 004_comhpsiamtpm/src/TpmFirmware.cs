@@ -7,8 +7,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using com.hp.dfm;
 using com.hp.siam;
+using com.hp.siam.tpm;
 
 namespace com.hp.dfm.tpmwmi
 {
@@ -16,10 +16,6 @@ namespace com.hp.dfm.tpmwmi
     {
         private const string TPMCONFIG_EXE = "TPMConfig.exe";
         private const string TPMCONFIG_EXE_IN_MIK = @"\HP\HP MIK Client\TPMConfig.exe";
-
-        // Negative results of the flash step itself (see enTPM_STATUS_CODE).
-        private const int MISSING_TPM_CONFIG = -104;
-        private const int UNSIGNED_TPM_CONFIG = -105;
 
         /// <summary>
         /// Flashes the TPM firmware of the target family and returns the flash tool's exit code,
@@ -34,12 +30,12 @@ namespace com.hp.dfm.tpmwmi
             if (string.IsNullOrEmpty(sToolPath))
             {
                 State.logger.error("Could not find {0}", TPMCONFIG_EXE);
-                iRet = MISSING_TPM_CONFIG;
+                iRet = (int)enTPM_STATUS_CODE.TPM_STATUS_MISSING_TPM_CONFIG;
             }
             else if (!ValidateSignature.CheckIfSignedByHP(sToolPath))
             {
                 State.logger.error("{0} is not signed by HP", sToolPath);
-                iRet = UNSIGNED_TPM_CONFIG;
+                iRet = (int)enTPM_STATUS_CODE.TPM_STATUS_UNSIGNED_TPM_CONFIG;
             }
             else
             {
