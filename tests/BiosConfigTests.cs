@@ -13,6 +13,7 @@ using com.hp.siam.models;
 using IXVEVO.Logging.Serilog;
 using IXVEVO.Manageability.BiosAlias;
 using Microsoft.Win32;
+using PartA;
 using Serilog;
 using Xunit;
 
@@ -29,13 +30,10 @@ namespace BiosConfig
 
         public BiosConfigTests()
         {
-            _dir = Path.Combine(Path.GetTempPath(), "biosconfig-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(_dir);
-            _machine = Path.Combine(_dir, "machine.xml");
-            File.Copy(Path.Combine(TestsDir(), "BiosConfigMachine.xml"), _machine);
-            Environment.SetEnvironmentVariable("WMI_REPOSITORY", _machine);
-            foreach (string name in new[] { "ProgramData", "PROGRAMDATA", "programdata", "appdata" })
-                Environment.SetEnvironmentVariable(name, _dir);
+            _machine = Env.Machine("BiosConfigMachine.xml");
+            _dir = Path.GetDirectoryName(_machine);
+            Env.SetProgramData(_dir);
+            Environment.SetEnvironmentVariable("appdata", _dir);
             _wasManaged = State.IsManaged;
             State.IsManaged = false;
         }
@@ -52,16 +50,11 @@ namespace BiosConfig
             Directory.Delete(_dir, true);
         }
 
-        private static string TestsDir([System.Runtime.CompilerServices.CallerFilePath] string caller = "") => Path.GetDirectoryName(caller);
-
         /// <summary>A stored property of the named setting in the test's machine file.</summary>
         private string Stored(string setting, string property) =>
             XDocument.Load(_machine).Descendants("instance")
                 .Single(i => i.Elements("property").Any(p => (string)p.Attribute("name") == "Name" && p.Value == setting))
                 .Elements("property").Single(p => (string)p.Attribute("name") == property).Value;
-
-        /// <summary>The items of a response document, in order.</summary>
-        private static List<XElement> Items(string xml) => XDocument.Parse(xml).Root.Elements().ToList();
 
         private static int Code(XElement item) => (int)item.Attribute("code");
 
@@ -94,7 +87,7 @@ namespace BiosConfig
             int ret = HP_BIOSConfig.get(Doc("<get name=\"Virtualization\"/><get name=\"BootOrder\"/><get name=\"NoSuchSetting\"/><get name=\"version\"/>"), out string xml);
 
             Assert.Equal(0, ret);
-            List<XElement> items = Items(xml);
+            List<XElement> items = Env.Items(xml);
             Assert.Equal((0, "Off"), (Code(items[0]), Value(items[0])));
             Assert.Equal((0, "HardDrive,USB,Network"), (Code(items[1]), Value(items[1])));
             Assert.Equal(((int)ItemDispositionCode.GenericFailure, ""), (Code(items[2]), Value(items[2])));
@@ -114,7 +107,7 @@ namespace BiosConfig
 
             Assert.Equal(0, HP_BIOSConfig.put(doc, out string xml));
 
-            List<XElement> items = Items(xml);
+            List<XElement> items = Env.Items(xml);
             Assert.Equal((0, "Virtualization Technology"), (Code(items[0]), (string)items[0].Attribute("name")));
             Assert.Equal("Enable", Stored("Virtualization Technology", "CurrentValue"));
             Assert.Equal(((int)ItemDispositionCode.GenericFailure, 1, "WakeOnLan"), (Code(items[1]), (int)items[1].Attribute("subcode"), (string)items[1].Attribute("name")));
@@ -132,7 +125,7 @@ namespace BiosConfig
 
             Assert.Equal(0, HP_BIOSConfig.exec(doc, out string xml));
 
-            List<XElement> items = Items(xml);
+            List<XElement> items = Env.Items(xml);
             Assert.Equal(new[] { 0, (int)ItemDispositionCode.GenericFailure }, items.Select(Code));
             Assert.True(State.IsManaged);
             Assert.Equal("Enable", Stored("Virtualization Technology", "CurrentValue"));
@@ -194,11 +187,11 @@ namespace BiosConfig
             BIOSCommandInstance instance = instances[0];
             int notFound = (int)ItemDispositionCode.MethodNotFound;
             Assert.Equal(0, instance.get(Doc("<get name=\"Name\"/>"), out string xml));
-            Assert.Equal(notFound, Code(Items(xml)[0]));
+            Assert.Equal(notFound, Code(Env.Items(xml)[0]));
             instance.put(Doc("<put name=\"Name\" value=\"x\"/>"), out xml);
-            Assert.Equal(notFound, Code(Items(xml)[0]));
+            Assert.Equal(notFound, Code(Env.Items(xml)[0]));
             instance.exec(Doc("<exec method=\"Run\"/>"), out xml);
-            Assert.Equal(notFound, Code(Items(xml)[0]));
+            Assert.Equal(notFound, Code(Env.Items(xml)[0]));
             Assert.Equal(1u, instance.Execute(0, ""));
         }
 
@@ -217,7 +210,7 @@ namespace BiosConfig
 
             BIOSSettingInstance bound = BIOSSettingInstance.GetInstance("UEFI Boot Order");
             Assert.Equal(0, bound.get(Doc("<get name=\"name\"/><get name=\"Category\"/>"), out string xml));
-            List<XElement> items = Items(xml);
+            List<XElement> items = Env.Items(xml);
             Assert.Equal((0, "UEFI Boot Order"), (Code(items[0]), Value(items[0])));
             Assert.Equal((int)ItemDispositionCode.MethodNotFound, Code(items[1]));
             Assert.Equal(0, bound.ToNativeProperty(out int result));

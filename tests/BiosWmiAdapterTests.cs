@@ -1,9 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using com.hp.dfm.bioswmi;
 using com.hp.siam;
+using PartA;
 using Xunit;
 
 namespace PartC
@@ -11,18 +11,8 @@ namespace PartC
     /// <summary>Issue C: BiosWmiAdapter over both back ends on tests/BiosWmiMachine.xml (a temp copy).</summary>
     public class BiosWmiAdapterTests : IDisposable
     {
-        private readonly string dir = Path.Combine(Path.GetTempPath(), "partc-" + Guid.NewGuid().ToString("N"));
-        private readonly string machine;
-
-        private static string Here([CallerFilePath] string file = "") => Path.GetDirectoryName(file);
-
-        public BiosWmiAdapterTests()
-        {
-            Directory.CreateDirectory(dir);
-            machine = Path.Combine(dir, "machine.xml");
-            File.Copy(Path.Combine(Here(), "BiosWmiMachine.xml"), machine);
-            Environment.SetEnvironmentVariable("WMI_REPOSITORY", machine);
-        }
+        private readonly string machine = Env.Machine("BiosWmiMachine.xml");
+        private string dir => Path.GetDirectoryName(machine);
 
         public void Dispose()
         {
@@ -117,7 +107,7 @@ namespace PartC
         [Fact]
         public void MissingNamespaceGivesInvalidStateOrNotSupported()
         {
-            Environment.SetEnvironmentVariable("WMI_REPOSITORY", Path.Combine(dir, "none.xml"));
+            Env.Machine(null);
             Assert.Equal(ItemDispositionCode.PF_INVALID_STATE, new BiosWmiAdapter(AdapteeType.legacy).GetBiosSettingValue("Fast Boot", out string s, out int sub, out string info));
             Assert.Equal(-6, sub);
             Assert.Equal(ItemDispositionCode.PF_NOTSUPPORTED, new BiosWmiAdapter(AdapteeType.wmibap).GetBiosSettingValue("Fast Boot", out s));

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Runtime.InteropServices;
-using System.Xml.Linq;
 using ixvevo.OBVIZA.HEP.Bios;
 using ixvevo.OBVIZA.HEP.Helper;
 using ixvevo.OBVIZA.HEP.WmiBios;
@@ -18,13 +17,7 @@ namespace PartA
         private static IBiosWmiInterface Bios(string type) => (IBiosWmiInterface)Activator.CreateInstance(Env.Type(type));
         private static object P21() => Activator.CreateInstance(Env.Type("ixvevo.OBVIZA.HEP.WmiBios.P21WmiBios"), new object[] { null });
         private static byte[] Fill(int length, byte value) => Enumerable.Repeat(value, length).ToArray();
-        private static uint Number(XAttribute a) => a.Value.StartsWith("0x") ? Convert.ToUInt32(a.Value, 16) : uint.Parse(a.Value);
-
-        /// <summary>What the stand-in recorded as reaching the device for HEP command type <paramref name="type"/>.</summary>
-        private static XElement Received(string machine, uint type) => XDocument.Load(machine).Descendants("bioscall")
-            .FirstOrDefault(c => Number(c.Attribute("command")) == 0x20010 && Number(c.Attribute("commandType")) == type)?.Element("received");
-
-        private static byte[] Data(string machine, uint type) => Convert.FromBase64String(Received(machine, type).Value);
+        private static byte[] Data(string machine, uint type) => Convert.FromBase64String(Env.Received(machine, type).Value);
 
         [Fact]
         public void HepCallsReturnKeptCodeAndDataAndStatesDecode()
@@ -35,7 +28,7 @@ namespace PartA
             Assert.Equal(0, bios.ExecuteWmiMethod(BiosCommands.Hep, 0, 0, SizeOut.SIZE_1024, out BiosReturnCode code, new byte[0], out byte[] data));
             Assert.Equal(BiosReturnCode.Success, code);
             Assert.Equal(1024, data.Length);
-            Assert.Equal("U0VDVQ==", Received(machine, 0).Attribute("sign").Value);   // "SECU"
+            Assert.Equal("U0VDVQ==", Env.Received(machine, 0).Attribute("sign").Value);   // "SECU"
             var s5 = Hep005.BiosHepState.FromBiosBlob(data);
             Assert.Equal(new object[] { HepActivationState.Activated, (byte)5, (ushort)1, 65536u, 300u, (byte)0xAB, (byte)0xCD, (byte)0x58 },
                 new object[] { s5.ActivationState, s5.MinorVersion, s5.HepRestartCount, s5.MaxSupportedManifestSize, s5.Hep1stHeartbeatTimeout,
@@ -90,7 +83,7 @@ namespace PartA
 
             byte[] nonce = Fill(256, 1), sign = Fill(256, 2), kek = Fill(256, 3);
             Assert.Equal(BiosReturnCode.P21AlreadyProvisioned, Env.Call(bios, null, "ProvisionP21PublicKeys", nonce, sign, kek));
-            Assert.Equal("768", Received(machine, 0x11).Attribute("size").Value);
+            Assert.Equal("768", Env.Received(machine, 0x11).Attribute("size").Value);
             Assert.Equal(nonce.Concat(sign).Concat(kek), Data(machine, 0x11));
             Env.Call(bios, null, "ProvisionP21Kek", Fill(10, 4), Fill(100, 5));   // bap length, bap padded to 64, KEK
             Assert.Equal(new byte[] { 10 }.Concat(Fill(10, 4)).Concat(new byte[54]).Concat(Fill(100, 5)), Data(machine, 0x11));
@@ -116,8 +109,8 @@ namespace PartA
             Assert.Equal(BiosReturnCode.InvalidDataSize, Env.Call(bios, null, "ProvisionP21Kek", null, Fill(4032, 1)));
             Assert.Equal(BiosReturnCode.InvalidDataSize, Env.Call(bios, null, "UpdateP21SignPublicKey", Fill(259, 1), Fill(256, 1)));
             Assert.Equal(BiosReturnCode.InvalidDataSize, Env.Call(bios, null, "UpdateP21SignPublicKey", Fill(260, 1), Fill(255, 1)));
-            Assert.Null(Received(machine, 0x11));
-            Assert.Null(Received(machine, 0x12));
+            Assert.Null(Env.Received(machine, 0x11));
+            Assert.Null(Env.Received(machine, 0x12));
         }
 
         [Fact]

@@ -14,13 +14,7 @@ namespace PartB
     {
         private const string Key = @"SOFTWARE\HP\SIAM\Providers\HEP-Core-provider";
 
-        private static XElement[] Items(string xml) => XElement.Parse(xml).Elements().ToArray();
-
         private static string B64(byte value, int size) => Convert.ToBase64String(Enumerable.Repeat(value, size).ToArray());
-
-        private static XElement BiosCall(string machine, int commandType) =>
-            XDocument.Load(machine).Descendants("bioscall").First(c => (string)c.Attribute("commandType") == "0x" + commandType.ToString("x")
-                                                                      || (string)c.Attribute("commandType") == commandType.ToString());
 
         [Fact]
         public void EnumDecodesP21StateAndFirstConstructionRegisters()
@@ -51,7 +45,7 @@ namespace PartB
 
             Assert.Equal(0, CoreFeatures.get(doc, out string response));
 
-            XElement[] items = Items(response);
+            var items = Env.Items(response);
             Assert.Equal(new[] { "COUNTER", "provisioned", "VERSION", "FEATURES", "ID", "PROVIDERVERSION", "DESCRIPTION", "Color" },
                 items.Select(i => (string)i.Attribute("name")));
             Assert.Equal(new[] { "5", "1", "1.2", "hep:true,cpr:false", "a8632e7e-2c66-4922-aac8-59b10d40418f" },
@@ -83,23 +77,23 @@ namespace PartB
 
             Assert.Equal(0, CoreFeatures.exec(doc, out string response));
 
-            XElement[] items = Items(response);
+            var items = Env.Items(response);
             Assert.Equal(new[] { "0", "0", "5", "2" }, items.Select(i => (string)i.Attribute("code")));
             Assert.Equal(SiamDirectiveText(ItemDispositionCode.MISMATCHED_ARGUMENT_TYPES), (string)items[2].Attribute("info"));
             Assert.Equal(SiamDirectiveText(ItemDispositionCode.UNKNOWN_METHOD), (string)items[3].Attribute("info"));
             // The KEK follows a 65-byte empty bap header; the last key update sent signature then blob.
-            Assert.Equal(new byte[65].Concat(Enumerable.Repeat((byte)0x4B, 16)), Convert.FromBase64String(BiosCall(machine, 0x11).Element("received").Value));
+            Assert.Equal(new byte[65].Concat(Enumerable.Repeat((byte)0x4B, 16)), Convert.FromBase64String(Env.Received(machine, 0x11).Value));
             Assert.Equal(Enumerable.Repeat((byte)0x52, 256).Concat(Enumerable.Repeat((byte)0xB2, 260)),
-                Convert.FromBase64String(BiosCall(machine, 0x12).Element("received").Value));
+                Convert.FromBase64String(Env.Received(machine, 0x12).Value));
 
             // The firmware refuses the KEK: its code is reported and the key update is not attempted.
             XDocument file = XDocument.Load(machine);
             file.Descendants("bioscall").First(c => (string)c.Attribute("commandType") == "0x11").SetAttributeValue("returnCode", "0x1001");
             file.Save(machine);
-            string received = BiosCall(machine, 0x12).Element("received").Value;
+            string received = Env.Received(machine, 0x12).Value;
             Assert.Equal(0, CoreFeatures.exec(doc.Substring(0, doc.IndexOf("</exec>") + 7) + "</siam>", out response));
-            Assert.Equal("4097", (string)Items(response)[0].Attribute("code"));
-            Assert.Equal(received, BiosCall(machine, 0x12).Element("received").Value);
+            Assert.Equal("4097", (string)Env.Items(response)[0].Attribute("code"));
+            Assert.Equal(received, Env.Received(machine, 0x12).Value);
         }
 
         private static string SiamDirectiveText(ItemDispositionCode code) => com.hp.siam.models.SiamDirective.ItemDispositionCodeDictionary[code];

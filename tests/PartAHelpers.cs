@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Xml.Linq;
 
 namespace System.Runtime.CompilerServices
 {
@@ -43,6 +45,15 @@ namespace PartA
             Environment.SetEnvironmentVariable("WMI_REPOSITORY", path);
             return path;
         }
+
+        /// <summary>The items of a response document, in order.</summary>
+        public static List<XElement> Items(string xml) => XElement.Parse(xml).Elements().ToList();
+
+        /// <summary>What the stand-in recorded as reaching the device for HEP command type <paramref name="type"/> (null: nothing).</summary>
+        public static XElement Received(string machine, uint type) => XDocument.Load(machine).Descendants("bioscall")
+            .FirstOrDefault(c => Number(c.Attribute("command")) == 0x20010 && Number(c.Attribute("commandType")) == type)?.Element("received");
+
+        private static uint Number(XAttribute a) => a.Value.StartsWith("0x") ? Convert.ToUInt32(a.Value, 16) : uint.Parse(a.Value);
 
         public static Type Type(string fullName) => Providers.GetType(fullName, true);
 

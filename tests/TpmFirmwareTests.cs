@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Xml.Linq;
 using com.hp.siam;
 using com.hp.siam.tpm;
+using PartA;
 using Serilog;
 using Serilog.Core;
 using Serilog.Events;
@@ -19,14 +20,13 @@ namespace PartD
     /// </summary>
     public class TpmFirmwareTests : IDisposable, ILogEventSink
     {
-        private readonly string dir = Path.Combine(Path.GetTempPath(), "partd-" + Guid.NewGuid().ToString("N"));
+        private readonly string dir = Env.TempDir();
         private readonly bool wasManaged = State.IsManaged;
         private readonly ILogger oldLogger = Log.Logger;
         private readonly List<string> log = new List<string>();
 
         public TpmFirmwareTests()
         {
-            Directory.CreateDirectory(dir);
             Machine("7.62.3126.0");
             Environment.SetEnvironmentVariable("ProgramW6432", null);
             Log.Logger = new LoggerConfiguration().MinimumLevel.Verbose().WriteTo.Sink(this).CreateLogger();
@@ -45,28 +45,26 @@ namespace PartD
         /// <summary>A machine whose Win32_Tpm reports the version (null: no instance; "-": no TPM namespace at all).</summary>
         private void Machine(string version)
         {
-            string path = Path.Combine(dir, "machine.xml");
             var ns = new XElement("namespace", new XAttribute("name", @"root\CIMV2\Security\MicrosoftTpm"),
                 new XElement("class", new XAttribute("name", "Win32_Tpm")));
             if (version != null)
                 ns.Add(new XElement("instance", new XAttribute("class", "Win32_Tpm"),
                     new XElement("property", new XAttribute("name", "ManufacturerVersion"), version)));
-            new XElement("machine", version == "-" ? null : ns).Save(path);
-            Environment.SetEnvironmentVariable("WMI_REPOSITORY", path);
+            new XElement("machine", version == "-" ? null : ns).Save(Env.Machine(null));
         }
 
-        private static XElement Call(Func<string, Tuple<int, string>> task, string doc, int rc = 0)
+        private static List<XElement> Call(Func<string, Tuple<int, string>> task, string doc, int rc = 0)
         {
             Tuple<int, string> r = task(doc);
             Assert.Equal(rc, r.Item1);
-            return r.Item2 == "" ? null : XElement.Parse(r.Item2);
+            return r.Item2 == "" ? null : Env.Items(r.Item2);
         }
 
         private static Tuple<int, string> Get(string d) { int rc = HP_TPMFirmware.GetDocument(d, out string x); return Tuple.Create(rc, x); }
         private static Tuple<int, string> Put(string d) { int rc = HP_TPMFirmware.PutDocument(d, out string x); return Tuple.Create(rc, x); }
         private static Tuple<int, string> Exec(string d) { int rc = HP_TPMFirmware.ExecuteDocument(d, out string x); return Tuple.Create(rc, x); }
 
-        private static string[] Items(XElement response, string attribute) => response.Elements().Select(e => (string)e.Attribute(attribute)).ToArray();
+        private static IEnumerable<string> Values(List<XElement> items, string attribute) => items.Select(e => (string)e.Attribute(attribute));
 
         [Fact]
         public void EnumShowsProviderPropertiesAndChipVersionAndRegisters()
@@ -96,17 +94,17 @@ namespace PartD
         [Fact]
         public void GetDocumentAnswersKnownNamesAndRefusesRollback()
         {
-            XElement r = Call(Get, "<siam><get name='currenttpmversion'/><get name='ID'/><get name='Description'/><get name='Publisher'/><get name='Version'/><get name='Nope'/></siam>");
-            Assert.Equal(new[] { "0", "0", "0", "0", "0", "1" }, Items(r, "code"));
-            Assert.Equal(new[] { "TPM20_762", "9391f32e-0945-4ac7-ac29-e2ca053d4d1d", "HP_TPMFirmware Provider", "HP Inc." }, Items(r, "value").Take(4));
+            List<XElement> r = Call(Get, "<siam><get name='currenttpmversion'/><get name='ID'/><get name='Description'/><get name='Publisher'/><get name='Version'/><get name='Nope'/></siam>");
+            Assert.Equal(new[] { "0", "0", "0", "0", "0", "1" }, Values(r, "code"));
+            Assert.Equal(new[] { "TPM20_762", "9391f32e-0945-4ac7-ac29-e2ca053d4d1d", "HP_TPMFirmware Provider", "HP Inc." }, Values(r, "value").Take(4));
             Assert.Null(Call(Get, "<siam rollback='true'><get name='ID'/></siam>", 1));
         }
 
         [Fact]
         public void PutDocumentFailsEveryItem()
         {
-            XElement r = Call(Put, "<siam><put name='CurrentTPMVersion' value='TPM12'/><put name='X' value='1'/></siam>");
-            Assert.Equal(new[] { "1", "1" }, Items(r, "code"));
+            List<XElement> r = Call(Put, "<siam><put name='CurrentTPMVersion' value='TPM12'/><put name='X' value='1'/></siam>");
+            Assert.Equal(new[] { "1", "1" }, Values(r, "code"));
         }
 
         /// <summary>Parameters first, then the chip version, then the flash tool (none found, or one not signed by HP).</summary>
@@ -130,23 +128,23 @@ namespace PartD
                 Environment.SetEnvironmentVariable("ProgramW6432", dir);
             }
             string parameters = "<param name='targetVersion' value='" + target + "'/>" + (reboot == null ? "" : "<param name='reboot' value='" + reboot + "'/>");
-            XElement r = Call(Exec, "<siam><exec method='UpdateTPMFirmware'>" + parameters + "</exec></siam>");
-            Assert.Equal(new[] { code.ToString(), info }, new[] { (string)r.Element("exec").Attribute("code"), (string)r.Element("exec").Attribute("info") });
+            List<XElement> r = Call(Exec, "<siam><exec method='UpdateTPMFirmware'>" + parameters + "</exec></siam>");
+            Assert.Equal(new[] { code.ToString(), info }, new[] { (string)r[0].Attribute("code"), (string)r[0].Attribute("info") });
         }
 
         [Fact]
         public void SetComponentManagedModeStoresTheModeAndNestedPutRunsFirst()
         {
-            XElement r = Call(Exec, "<siam><exec method='SetComponentManagedMode'><param name='managed' value='true'/></exec></siam>");
-            Assert.Equal("0", (string)r.Element("exec").Attribute("code"));
+            List<XElement> r = Call(Exec, "<siam><exec method='SetComponentManagedMode'><param name='managed' value='true'/></exec></siam>");
+            Assert.Equal("0", (string)r[0].Attribute("code"));
             Assert.True(State.IsManaged);
             r = Call(Exec, "<siam><exec method='SetComponentManagedMode'><param name='managed' value='false'/></exec>"
                 + "<exec method='SetComponentManagedMode'><param name='managed' value='yes'/></exec><exec method='SetComponentManagedMode'/></siam>");
-            Assert.Equal(new[] { "0", "1", "1" }, Items(r, "code"));
+            Assert.Equal(new[] { "0", "1", "1" }, Values(r, "code"));
             Assert.False(State.IsManaged);
 
             r = Call(Exec, "<siam><exec method='Other'><param name='put' value='&lt;siam&gt;&lt;put name=\"Inner\" value=\"1\"/&gt;&lt;/siam&gt;'/></exec></siam>");
-            Assert.Equal("1", (string)r.Element("exec").Attribute("code"));
+            Assert.Equal("1", (string)r[0].Attribute("code"));
             int put = log.IndexOf("Item not recognized: Inner");
             Assert.InRange(put, 0, log.FindIndex(l => l.StartsWith("Adding directive") && l.Contains("Other")));
         }
