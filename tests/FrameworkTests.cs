@@ -96,16 +96,6 @@ namespace PartB
             }
         }
 
-        [Theory]
-        [InlineData(null)]    // no managed parameter
-        [InlineData("yes")]   // not a boolean
-        public void ManagedModeRefusesAnExecWithoutBooleanManagedParameter(string value)
-        {
-            State.IsManaged = false;
-            Assert.False(State.managedMode.SetComponentManagedMode(ManagedModeExec(value), "corr"));
-            Assert.True(State.IsI1Allowed);
-        }
-
         [Fact]
         public void ManagedModeOutlivesTheProcessAndEndsDirectWrites()
         {

@@ -138,6 +138,7 @@ namespace PartD
             List<XElement> r = Call(Exec, "<siam><exec method='SetComponentManagedMode'><param name='managed' value='true'/></exec></siam>");
             Assert.Equal("0", (string)r[0].Attribute("code"));
             Assert.True(State.IsManaged);
+            // A managed parameter that is no boolean, or none, is refused (code 1) and leaves the mode as it was.
             r = Call(Exec, "<siam><exec method='SetComponentManagedMode'><param name='managed' value='false'/></exec>"
                 + "<exec method='SetComponentManagedMode'><param name='managed' value='yes'/></exec><exec method='SetComponentManagedMode'/></siam>");
             Assert.Equal(new[] { "0", "1", "1" }, Values(r, "code"));
