@@ -4,7 +4,6 @@
  * HPBIOS_BIOSSettingInterface instance, passing the caller's auth string as the password.
  */
 using System;
-using System.Collections.Generic;
 using System.Management;
 using com.hp.siam;
 
@@ -112,30 +111,16 @@ namespace com.hp.dfm.bioswmi
             }
 
         /// <summary>
-        /// Text of a WMI result code; empty for codes that are not WMI result codes.
+        /// Text of a WMI result code (0 to 6, 32768 to 32770), as BiosPublicWmi words it; empty for
+        /// codes that are not WMI result codes.
         /// </summary>
         public string GetSubcodeInfo(int iStatusCode)
             {
-            var StatusCodeMap = new Dictionary<int, string>()
-            {
-                { 0, "Operation succeeded." },
-                { 1, "WMI result code - Setting is not supported on system." },
-                { 2, "WMI result code - Operation failed for unknown reason." },
-                { 3, "WMI result code - Operation timed out." },
-                { 4, "WMI result code - Operation failed." },
-                { 5, "WMI result code - A parameter is missing or wrong type." },
-                { 6, "WMI result code - Setting modification failed due to BIOS permissions." },
-                { 32768, "Security policy is violated." },
-                { 32769, "Dependency condition is not met." },
-                { 32770, "Unsupported configuration." },
-            };
-
-            string sSubcodeInfo;
-            if (!StatusCodeMap.TryGetValue(iStatusCode, out sSubcodeInfo))
+            if ((0 <= iStatusCode && iStatusCode <= 6) || (32768 <= iStatusCode && iStatusCode <= 32770))
                 {
-                sSubcodeInfo = string.Empty;
+                return BiosPublicWmi.GetSubcodeInfo(iStatusCode);
                 }
-            return sSubcodeInfo;
+            return string.Empty;
             }
         }
     }
