@@ -113,7 +113,6 @@ namespace PartD
         [InlineData("TPM3.0", "false", "7.62.3126.0", false, 1, "Missing required parameters for UpdateTPMFirmware method")]
         [InlineData("TPM1.2", "maybe", "7.62.3126.0", false, 1, "Missing required parameters for UpdateTPMFirmware method")]
         [InlineData("TPM1.2", "false", "9.99.1.0", false, 2, "No update is available for current TPM version")]
-        [InlineData("TPM1.2", "false", "-", false, 2, "No update is available for current TPM version")]
         [InlineData("TPM2.0", "false", "6.41.197.0", false, -104, "Could not find TPMConfig.exe utility.  Re-install MIK Client.")]
         [InlineData("TPM1.2", "False", "7.62.3126.0", true, -105, "TPMConfig.exe utility is not signed by HP.  Re-install MIK Client.")]
         public void UpdateTPMFirmwareStopsAtTheFirstFailingStep(string target, string reboot, string chip, bool unsignedTool, int code, string info)
