@@ -1,15 +1,26 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
-using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using Serilog;
+using Serilog.Core;
+using Serilog.Events;
 using Xunit;
 
 namespace PartA
 {
-    /// <summary>Job 2: every [RunInstaller(true)] class of Providers.dll runs under Mono's installutil.</summary>
-    public class InstallerTests
+    /// <summary>
+    /// Job 2: every [RunInstaller(true)] class of Providers.dll runs under Mono's installutil;
+    /// issue D job 6: TPMInstaller logs its commit step there.
+    /// </summary>
+    public class InstallerTests : ILogEventSink
     {
+        private readonly List<string> log = new List<string>();
+
+        void ILogEventSink.Emit(LogEvent e) => log.Add(e.RenderMessage());
+
         [Fact]
         public void InstallUtilRunsEveryRunInstallerClass()
         {
@@ -18,22 +29,30 @@ namespace PartA
                 .Select(t => t.FullName).ToArray();
             Assert.Contains("EasyCleanReportsProvider.EasyCleanReportProviderClassInstaller", installers);
 
-            // installutil takes an argument that starts with '/' for an option, so the path is relative
-            var start = new ProcessStartInfo("mono", "/usr/lib/mono/4.5/installutil.exe Providers.dll")
+            var output = new StringWriter();
+            TextWriter stdout = Console.Out;
+            ILogger logger = Log.Logger;
+            string cwd = Environment.CurrentDirectory;
+            int rc;
+            try
             {
-                WorkingDirectory = System.IO.Path.GetDirectoryName(new Uri(Env.Providers.CodeBase).LocalPath),   // not the shadow copy
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-            };
-            using (Process p = Process.Start(start))
-            {
-                string output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
-                p.WaitForExit();
-                Assert.True(p.ExitCode == 0, output);
-                // Mono's installutil traces each installer's steps
-                Assert.True(installers.Length == Regex.Matches(output, "OnCommitted").Count, output);
+                Console.SetOut(output);
+                Log.Logger = new LoggerConfiguration().MinimumLevel.Verbose().WriteTo.Sink(this).CreateLogger();
+                // installutil takes an argument that starts with '/' for an option, so the path is relative
+                Environment.CurrentDirectory = Path.GetDirectoryName(new Uri(Env.Providers.CodeBase).LocalPath);   // not the shadow copy
+                rc = AppDomain.CurrentDomain.ExecuteAssembly("/usr/lib/mono/4.5/installutil.exe", new[] { "Providers.dll" });
             }
+            finally
+            {
+                Console.SetOut(stdout);
+                Log.Logger = logger;
+                Environment.CurrentDirectory = cwd;
+            }
+            Assert.True(rc == 0, output.ToString());
+            // Mono's installutil traces each installer's steps
+            Assert.True(installers.Length == Regex.Matches(output.ToString(), "OnCommitted").Count, output.ToString());
+            Assert.Contains(log, l => l.StartsWith("Enter") && l.Contains("TPMInstaller.OnCommitting"));
+            Assert.Contains(log, l => l.StartsWith("Leave") && l.Contains("TPMInstaller.OnCommitting"));
         }
     }
 }

@@ -148,23 +148,5 @@ namespace PartD
             int put = log.IndexOf("Item not recognized: Inner");
             Assert.InRange(put, 0, log.FindIndex(l => l.StartsWith("Adding directive") && l.Contains("Other")));
         }
-
-        [Fact]
-        public void InstallerLogsItsCommitStepUnderInstallUtil()
-        {
-            string providers = new Uri(typeof(HP_TPMFirmware).Assembly.CodeBase).LocalPath;
-            string cwd = Environment.CurrentDirectory;
-            try
-            {
-                Environment.CurrentDirectory = Path.GetDirectoryName(providers);
-                Assert.Equal(0, AppDomain.CurrentDomain.ExecuteAssembly("/usr/lib/mono/4.5/installutil.exe", new[] { Path.GetFileName(providers) }));
-            }
-            finally
-            {
-                Environment.CurrentDirectory = cwd;
-            }
-            Assert.Contains(log, l => l.StartsWith("Enter") && l.Contains("TPMInstaller.OnCommitting"));
-            Assert.Contains(log, l => l.StartsWith("Leave") && l.Contains("TPMInstaller.OnCommitting"));
-        }
     }
 }
