@@ -10,7 +10,6 @@ namespace System.Management
     /// <summary>The WBEM status codes the stand-in raises (values as in the WMI SDK).</summary>
     public enum ManagementStatus
     {
-        NoError = 0,
         Failed = unchecked((int)0x80041001),
         NotFound = unchecked((int)0x80041002),
         InvalidParameter = unchecked((int)0x80041008),
@@ -51,7 +50,7 @@ namespace System.Management
             QueryString = queryString;
         }
 
-        public string QueryString { get; set; }
+        public string QueryString { get; private set; }
     }
 
     public class ManagementPath
@@ -84,7 +83,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectCollection : IEnumerable, IDisposable
+    public class ManagementObjectCollection : IEnumerable
     {
         private readonly List<ManagementObject> m_items;
 
@@ -99,15 +98,11 @@ namespace System.Management
         {
             return m_items.GetEnumerator();
         }
-
-        public void Dispose()
-        {
-        }
     }
 
     /// <summary>
-    /// A WMI object: class name, namespace and named properties. "__CLASS" and "__NAMESPACE" read
-    /// the system properties; reading a property the object does not hold throws NotFound.
+    /// A WMI object: class name, namespace and named properties. "__CLASS" reads the system
+    /// property; reading a property the object does not hold throws NotFound.
     /// </summary>
     public class ManagementBaseObject
     {
@@ -137,10 +132,6 @@ namespace System.Management
                 if (string.Equals(propertyName, "__CLASS", StringComparison.OrdinalIgnoreCase))
                 {
                     return ClassName;
-                }
-                if (string.Equals(propertyName, "__NAMESPACE", StringComparison.OrdinalIgnoreCase))
-                {
-                    return NamespacePath;
                 }
                 object value;
                 if (propertyName == null || !m_properties.TryGetValue(propertyName, out value))

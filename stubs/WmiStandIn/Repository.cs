@@ -17,7 +17,7 @@ namespace System.Management
     internal static class Repository
     {
         private static readonly Regex s_query = new Regex(
-            @"^\s*SELECT\s+\*\s+FROM\s+(\w+)(?:\s+WHERE\s+(\w+)\s*=\s*(?:'((?:[^'\\]|\\.)*)'|""((?:[^""\\]|\\.)*)""|([\w.+-]+)))?\s*$",
+            @"^\s*SELECT\s+\*\s+FROM\s+(\w+)(?:\s+WHERE\s+(\w+)\s*=\s*'((?:[^'\\]|\\.)*)')?\s*$",
             RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
         private static readonly int[] s_biosIntSizes = { 0, 4, 128, 1024, 4096 };
@@ -83,16 +83,15 @@ namespace System.Management
 
         #region Namespaces and classes
 
-        /// <summary>root\WMI, \\.\root\wmi and //localhost/ROOT/WMI all name the same namespace.</summary>
+        /// <summary>root\WMI, \\.\root\wmi and \\localhost\ROOT\WMI all name the same namespace.</summary>
         private static string NormalizeNamespace(string path)
         {
-            string ns = (path ?? "").Replace('/', '\\').Trim();
+            string ns = (path ?? "").Trim();
             if (ns.StartsWith(@"\\"))
             {
                 int end = ns.IndexOf('\\', 2);
                 string server = end < 0 ? ns.Substring(2) : ns.Substring(2, end - 2);
-                if (server == "." || string.Equals(server, "localhost", StringComparison.OrdinalIgnoreCase)
-                    || string.Equals(server, Environment.MachineName, StringComparison.OrdinalIgnoreCase))
+                if (server == "." || string.Equals(server, "localhost", StringComparison.OrdinalIgnoreCase))
                 {
                     ns = end < 0 ? "" : ns.Substring(end + 1);
                 }
@@ -164,14 +163,10 @@ namespace System.Management
             {
                 case "string": return text;
                 case "uint8": return byte.Parse(text.Trim(), CultureInfo.InvariantCulture);
-                case "uint16": return ushort.Parse(text.Trim(), CultureInfo.InvariantCulture);
                 case "uint32": return uint.Parse(text.Trim(), CultureInfo.InvariantCulture);
-                case "uint64": return ulong.Parse(text.Trim(), CultureInfo.InvariantCulture);
                 case "sint32": return int.Parse(text.Trim(), CultureInfo.InvariantCulture);
-                case "sint64": return long.Parse(text.Trim(), CultureInfo.InvariantCulture);
                 case "boolean": return bool.Parse(text.Trim());
                 case "uint8[]": return Convert.FromBase64String(text.Trim());
-                case "string[]": return property.Elements("item").Select(i => i.Value).ToArray();
                 default: throw new ManagementException(ManagementStatus.Failed, "Unknown property type '" + type + "' in the machine file");
             }
         }
@@ -212,10 +207,6 @@ namespace System.Management
             {
                 return false;
             }
-            if (value is bool)
-            {
-                return string.Equals(value.ToString(), literal, StringComparison.OrdinalIgnoreCase);
-            }
             return string.Equals(Convert.ToString(value, CultureInfo.InvariantCulture), literal, StringComparison.OrdinalIgnoreCase);
         }
 
@@ -229,7 +220,7 @@ namespace System.Management
             }
             string className = m.Groups[1].Value;
             string whereName = m.Groups[2].Success ? m.Groups[2].Value : null;
-            string literal = m.Groups[3].Success ? m.Groups[3].Value : m.Groups[4].Success ? m.Groups[4].Value : m.Groups[5].Value;
+            string literal = m.Groups[3].Value;
             // WQL literals escape a quote or backslash with a backslash: a\'b means a'b, a\\b means a\b.
             literal = Regex.Replace(literal, @"\\(.)", "$1", RegexOptions.Singleline);
 
