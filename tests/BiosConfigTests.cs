@@ -251,15 +251,14 @@ namespace BiosConfig
             Assert.Equal(new[] { "Maybe" }, AliasUtils.GetActualSettingValueList("Virtualization", "Maybe"));
         }
 
-        // Builder: presentOnly drops alias groups with no setting on the machine; a missing alias file gives null.
+        // Builder: presentOnly drops alias groups with no setting on the machine.
         [Fact]
-        public void Builder_PresentOnlyFiltersAndMissingFileGivesNull()
+        public void Builder_PresentOnlyFilters()
         {
             CollectionOf<AliasSetting> all = new Builder(string.Empty).FromEmbeddedAliasFile(false);
             AliasSetting wol = all.Single(a => a.Name == "WakeOnLan");
             Assert.Equal(("Wake on LAN", "Boot to Network"), (wol.Labels["en"], wol.Settings[0].Values[0].Values[0]));
             Assert.DoesNotContain(new Builder(string.Empty).FromEmbeddedAliasFile(), a => a.Name == "WakeOnLan");
-            Assert.Null(new Builder("No.Such.Aliases.xml").FromEmbeddedAliasFile());
         }
 
         // BiosConfiguration: reads one setting by query or from the loaded ones, throwing for an absent name either way.

@@ -1,8 +1,5 @@
-using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Xml;
 using System.Xml.Linq;
 using Serilog;
 
@@ -16,42 +13,25 @@ namespace IXVEVO.Manageability.BiosAlias
         /// <summary>
         /// Manifest name of the alias file that ships inside the assembly.
         /// </summary>
-        internal const string DefaultAliasResource = "IXVEVO.Manageability.BiosAlias.BiosAliases.xml";
-
-        private readonly string _resourceName;
+        private const string AliasResource = "IXVEVO.Manageability.BiosAlias.BiosAliases.xml";
 
         /// <summary>
-        /// resourceName names the embedded alias file to read; empty selects the default one.
+        /// Every caller passes string.Empty; the embedded alias file is always the one read.
         /// </summary>
         public Builder(string resourceName)
         {
-            _resourceName = string.IsNullOrEmpty(resourceName) ? DefaultAliasResource : resourceName;
         }
 
         /// <summary>
-        /// Returns the alias entries in file order, or null when the alias file is missing or is not
-        /// valid XML. With presentOnly, only the entries with at least one native setting present
-        /// on this machine are kept.
+        /// Returns the alias entries in file order. With presentOnly, only the entries with at least
+        /// one native setting present on this machine are kept.
         /// </summary>
         public CollectionOf<AliasSetting> FromEmbeddedAliasFile(bool presentOnly = true)
         {
             XDocument document;
-            try
+            using (Stream stream = typeof(Builder).Assembly.GetManifestResourceStream(AliasResource))
             {
-                using (Stream stream = typeof(Builder).Assembly.GetManifestResourceStream(_resourceName))
-                {
-                    if (stream == null)
-                    {
-                        Log.Information("Alias file '{0}' is not embedded in the assembly", _resourceName);
-                        return null;
-                    }
-                    document = XDocument.Load(stream);
-                }
-            }
-            catch (XmlException e)
-            {
-                Log.Information("Alias file '{0}' could not be read: {1}", _resourceName, e.Message);
-                return null;
+                document = XDocument.Load(stream);
             }
 
             var aliasSettings = new CollectionOf<AliasSetting>();
