@@ -5,13 +5,7 @@ namespace com.hp.siam.core
     /// </summary>
     public abstract class SW_ManagedServiceBase
     {
-        private string id;
-
-        public virtual string ID
-        {
-            get { return id; }
-            set { id = value; }
-        }
+        public virtual string ID { get; set; }
 
         public abstract string Description { get; }
 
