@@ -113,13 +113,21 @@ namespace BiosConfig
             Assert.Equal(((int)ItemDispositionCode.GenericFailure, 1, "WakeOnLan"), (Code(items[1]), (int)items[1].Attribute("subcode"), (string)items[1].Attribute("name")));
             Assert.Equal(((int)ItemDispositionCode.PF_INVALID_STATE, -4), (Code(items[2]), (int)items[2].Attribute("subcode")));
             Assert.Equal("7", Stored("BIOS Power-On Hour", "Value"));
+
+            // The password parameter takes its own value, not the one of the parameter before it.
+            HP_BIOSConfig.put(Doc("<put name=\"SetupPassword\" value=\"n3w\"><beam name=\"Wake On LAN\" value=\"\" auth=\"c2lnbmVk\"/>"
+                                  + "<beam name=\"Setup Password\" value=\"n3w\" auth=\"c2lnbmVk\"/></put>"), out xml);
+            Assert.Equal(0, Code(Env.Items(xml)[0]));
+            Assert.Equal("1", Stored("Setup Password", "IsSet"));
         }
 
         // Job 4: exec runs SetComponentManagedMode, runs another method's nested put (answering GenericFailure), refuses rollback.
         [Fact]
         public void Exec_ManagedModeNestedPutAndRollbackRefused()
         {
-            string nested = SecurityElement.Escape(Doc(BeamPut("Virtualization", "Virtualization Technology", "Enable")));
+            new HP_BIOSConfig();   // starts the provider's log
+            string nested = SecurityElement.Escape(Doc(BeamPut("Virtualization", "Virtualization Technology", "Enable")
+                                                       + BeamPut("SetupPassword", "Setup Password", "s3cretPw")));
             string doc = Doc("<exec method=\"SetComponentManagedMode\"><param name=\"managed\" value=\"true\"/></exec>"
                              + "<exec method=\"ApplySettings\"><param name=\"put\" value=\"" + nested + "\"/></exec>");
 
@@ -129,6 +137,9 @@ namespace BiosConfig
             Assert.Equal(new[] { 0, (int)ItemDispositionCode.GenericFailure }, items.Select(Code));
             Assert.True(State.IsManaged);
             Assert.Equal("Enable", Stored("Virtualization Technology", "CurrentValue"));
+            Assert.Equal("1", Stored("Setup Password", "IsSet"));
+            Log.CloseAndFlush();
+            Assert.DoesNotContain("s3cretPw", File.ReadAllText(Path.Combine(_dir, "mikclient", "BiosProviderLog.log")));
 
             Assert.Equal((int)DocumentDispositionCode.RequestiSUnsupported, HP_BIOSConfig.exec(Doc("<exec method=\"X\"/>", true), out xml));
             Assert.Equal("", xml);
@@ -171,6 +182,20 @@ namespace BiosConfig
             Assert.Equal(expected ? Convert.ToBase64String(Encoding.Unicode.GetBytes(password)) : "unchanged", base64);
         }
 
+        // BiosPasswordHelper: a tool that exits with an error, writing nothing, is a failure.
+        [Fact]
+        public void CreateBase64String_FailsWhenToolFails()
+        {
+            string tool = Path.Combine(_dir, "HPQPswd.exe");
+            File.WriteAllText(tool, "#!/bin/sh\nexit 2\n");
+            System.Diagnostics.Process.Start("chmod", "755 " + tool).WaitForExit();
+            PointRegistryAtPasswordTool(_dir);
+            string base64 = "unchanged";
+
+            Assert.False(BiosPasswordHelper.CreateBase64String("pw", ref base64));
+            Assert.Equal("unchanged", base64);
+        }
+
         private static void PointRegistryAtPasswordTool(string dir)
         {
             Assert.Equal(0, WinRegistry.Write(RegistryHive.LocalMachine, PathsKey, "BcuBinaryPath", dir));
@@ -193,6 +218,9 @@ namespace BiosConfig
             instance.exec(Doc("<exec method=\"Run\"/>"), out xml);
             Assert.Equal(notFound, Code(Env.Items(xml)[0]));
             Assert.Equal(1u, instance.Execute(0, ""));
+
+            Assert.Equal("PowerOnHour", BIOSCommandInstance.GetInstance("PowerOnHour").SettingsProperty);
+            Assert.Throws<System.Management.Instrumentation.InstanceNotFoundException>(() => BIOSCommandInstance.GetInstance("WakeOnLan"));
         }
 
         // Job 7: setting instances for the settings present (absent ones skipped), get's Name item, ToNativeProperty.
@@ -208,10 +236,12 @@ namespace BiosConfig
                 ("Restore Defaults", "Main", true),
             }, instances);
 
-            BIOSSettingInstance bound = BIOSSettingInstance.GetInstance("UEFI Boot Order");
+            BIOSSettingInstance bound = BIOSSettingInstance.GetInstance("Setup Password");
             Assert.Equal(0, bound.get(Doc("<get name=\"name\"/><get name=\"Category\"/>"), out string xml));
             List<XElement> items = Env.Items(xml);
-            Assert.Equal((0, "UEFI Boot Order"), (Code(items[0]), Value(items[0])));
+            Assert.Equal((0, "Setup Password"), (Code(items[0]), Value(items[0])));
+            Assert.Equal("Security", bound.Category);
+            Assert.Throws<System.Management.Instrumentation.InstanceNotFoundException>(() => BIOSSettingInstance.GetInstance("Wake On LAN"));
             Assert.Equal((int)ItemDispositionCode.MethodNotFound, Code(items[1]));
             Assert.Equal(0, bound.ToNativeProperty(out int result));
         }
@@ -226,6 +256,16 @@ namespace BiosConfig
             Assert.Equal(("", 0u, 23u, false), (numeric.Value, numeric.Min, numeric.Max, numeric.HasValue));
             Assert.Equal(("****", 0u, 32u, true), (password.Value, password.Min, password.Max, password.HasValue));
             Assert.Equal((0u, 0u, false), (enumeration.Min, enumeration.Max, enumeration.HasValue));
+
+            // Setting Value takes the live value of a numeric or ordered-list setting.
+            numeric.Value = "";
+            byLabel["UEFI Boot Order"].Value = "";
+            Assert.Equal("7", numeric.Value);
+            Assert.Equal("HDD:M.2:1,USB:,NETWORK IPV6:EMBEDDED:1,NETWORK IPV4:EMBEDDED:1", byLabel["UEFI Boot Order"].Value);
+
+            BIOSPropertyInstance bound = BIOSPropertyInstance.GetInstance("Setup Password");
+            Assert.Equal(("Setup Password", 32u), (bound.SettingsLable, bound.Max));
+            Assert.Throws<System.Management.Instrumentation.InstanceNotFoundException>(() => BIOSPropertyInstance.GetInstance("Wake On LAN"));
 
             Assert.Equal(0u, password.Set("n3w", ""));
             Assert.Equal("1", Stored("Setup Password", "IsSet"));

@@ -70,7 +70,10 @@ namespace com.hp.siam.biosconfig
 				{
 					foreach (var instance in instances)
 					{
-						return make_property(instance.Name);
+						if (instance.Name == prop)
+						{
+							return make_property(instance.Name);
+						}
 					}
 				}
 			}

@@ -159,22 +159,23 @@ namespace com.hp.siam.biosconfig
             }
             set
             {
-                // The branch uses value.GetType(), which is always string here, compared with an
-                // enum value. None of the three branches is ever taken, so every set stores null.
-                if (value.GetType().Equals(BiosSettingType.Numeric))
+                // The branch follows the type of the live setting, whose current value is stored;
+                // any other type stores null.
+                var type = biosconfSettings.ReadSetting(sLableName).Type;
+                if (type.Equals(BiosSettingType.Numeric))
                 {
                     BiosNumericSetting o = biosconfSettings.ReadSetting(sLableName) as BiosNumericSetting;
                     _value = o.Value.ToString();
                 }
-                else if (value.GetType().Equals(BiosSettingType.Time))
+                else if (type.Equals(BiosSettingType.Time))
                 {
                     BiosEnumerationSetting o = biosconfSettings.ReadSetting(sLableName) as BiosEnumerationSetting;
                     _value = o.Value.ToString();
                 }
-                else if (value.GetType().Equals(BiosSettingType.OrderedList))
+                else if (type.Equals(BiosSettingType.OrderedList))
                 {
                     BiosOrderedListSetting o = biosconfSettings.ReadSetting(sLableName) as BiosOrderedListSetting;
-                    _value = o.Value.ToString();
+                    _value = string.Join(",", o.Value);
                 }
                 else
                 {
@@ -247,9 +248,8 @@ namespace com.hp.siam.biosconfig
         public override string Publisher { get { return publisher; } }
 
 		/// <summary>
-		/// The settingsLable argument is never compared. The first alias item that reads as
-		/// non-null is returned, whatever key was asked for. An InstanceNotFoundException is thrown
-		/// only if no item reads at all.
+		/// Returns the alias item whose name is the settingsLable key and reads as non-null. An
+		/// InstanceNotFoundException is thrown when no such item reads.
 		/// </summary>
 		[ManagementBind]
 		public static BIOSPropertyInstance GetInstance([ManagementName("SettingsLable")] string settingsLable)
@@ -270,7 +270,7 @@ namespace com.hp.siam.biosconfig
                                 // the next item.
                                 try
                                 {
-                                    if(bcu.ReadSetting(item.Name) != null)
+                                    if(item.Name == settingsLable && bcu.ReadSetting(item.Name) != null)
                                     {
                                         return make_property(item.Name, Convert.ToUInt32(item.Min), Convert.ToUInt32(item.Max));
                                     }

@@ -72,7 +72,7 @@ namespace com.hp.siam.biosconfig
                             {
                                 try
                                 {
-                                    if (bcu.ReadSetting(item.Name) != null)
+                                    if (item.Name == name && bcu.ReadSetting(item.Name) != null)
                                     {
                                         return make_property(item.Name, setting.Category, setting.PhysicalPresenceRequired);
                                     }

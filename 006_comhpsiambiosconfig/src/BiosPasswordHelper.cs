@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Management;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Microsoft.Win32;
 using Serilog;
@@ -85,9 +86,9 @@ namespace com.hp.siam.biosconfig
 
             foreach (ManagementObject result in searcher.Get())
             {
-                // Only the first match is used. A product with no InstallLocation makes the
-                // indexer return null, and ToString then throws.
-                m_BCUInstallLocation = result["InstallLocation"].ToString();
+                // Only the first match is used. A product with no InstallLocation leaves the
+                // location empty.
+                m_BCUInstallLocation = Convert.ToString(result["InstallLocation"]);
                 break;
             }
         }
@@ -109,7 +110,7 @@ namespace com.hp.siam.biosconfig
             GetBCUBinaryLocation();
 
             // An empty password returns true without running the utility and leaves base64Password
-            // unchanged. The temp file created above is not deleted on this path.
+            // unchanged; the temp file created above is deleted.
             if (!(password.Equals("")))
             {
                 // On failure the temp file from GetTempFileName stays on disk.
@@ -128,6 +129,10 @@ namespace com.hp.siam.biosconfig
                 {
                     File.Delete(passwordBinFile);
                 }
+            }
+            else
+            {
+                File.Delete(passwordBinFile);
             }
             return true;
         }
@@ -159,18 +164,19 @@ namespace com.hp.siam.biosconfig
             {
                 return false;
             }
-            // Formulate Command
-            string arguments = String.Format(@"/s /p""{0}"" /f""{1}""", password, passwordBinFile);
+            // Formulate Command; trailing backslashes are doubled so they don't escape the closing quote
+            string arguments = String.Format(@"/s /p""{0}"" /f""{1}""", Regex.Replace(password, @"(\\+)$", "$1$1"), passwordBinFile);
 
             // Counts elapsed wait time in 100 ms steps. More than 5000 means the wait timed out.
             int timeout = 0; // No command execution time taken yet => 0 miliseconds
+            Process process;
             try
             {
                 // The flag is reset before Start so that an exit from an earlier run is not
                 // mistaken for this one.
                 m_PasswordUtilityExited = false;
                 // Create Process
-                Process process = new Process
+                process = new Process
                 {
                     // To prevent console window popup
                     StartInfo =
@@ -189,14 +195,12 @@ namespace com.hp.siam.biosconfig
             }
             catch (Exception e)
             {
-                // The exception is passed as a format argument, not as Serilog's exception
-                // parameter, so it is not recorded as the error.
-                Log.Information(String.Format("Unable to invoke the application \"{0}\"", passwordUtility), e);
+                Log.Information(e, String.Format("Unable to invoke the application \"{0}\"", passwordUtility));
                 return false;
             }
 
             // Up to 50 sleeps of 100 ms. On the 51st pass timeout reaches 5100 and the loop
-            // breaks. The exit code is never checked, only that the process ended.
+            // breaks.
             while (!m_PasswordUtilityExited)
             {
                 // increment count
@@ -216,6 +220,12 @@ namespace com.hp.siam.biosconfig
             if (timeout > 5000)
             {
                 // On timeout the process is left running and the temp file is not cleaned up here.
+                return false;
+            }
+
+            // A utility that exits with a non-zero code has not written the file.
+            if (process.ExitCode != 0)
+            {
                 return false;
             }
 

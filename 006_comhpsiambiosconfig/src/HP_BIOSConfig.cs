@@ -386,7 +386,7 @@ namespace com.hp.siam.biosconfig
                     /* Passwords are handled separately as UTF-16 */
                     if (sSettingName == "Setup Password")
                     {
-                        sSettingValue = "<utf-16/>" + sSettingValue;
+                        sSettingValue = "<utf-16/>" + beamParam.Value;
                     }
                     else
                     {
@@ -768,11 +768,12 @@ namespace com.hp.siam.biosconfig
                         {
                             if (!string.IsNullOrEmpty(b.Value))
                             {
+                                // The put document can carry passwords, so only its length is logged.
                                 Log.Information("SetComponentManagedMode(), b.Name = {0}", b.Name);
-                                Log.Information("SetComponentManagedMode(), b.Name = {0}", b.Value);
+                                Log.Information("SetComponentManagedMode(), b.Value length = {0}", b.Value.Length);
 
                                 string strPUTXMLDoc = b.Value;
-                                Log.Information("SetComponentManagedMode(), strPUTXMLDoc = {0}", strPUTXMLDoc);
+                                Log.Information("SetComponentManagedMode(), strPUTXMLDoc length = {0}", strPUTXMLDoc.Length);
                                 put(strPUTXMLDoc, out xmlResponse);
                             }
                             else

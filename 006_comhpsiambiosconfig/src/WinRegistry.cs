@@ -69,8 +69,17 @@ namespace com.hp.siam.biosconfig
         {
             RegistryKey myKey = RegistryKey.OpenBaseKey(registryHive, RegistryView.Registry64);
             // An existing key is opened writable. Otherwise the key is created, along with any
-            // missing parents.
-            RegistryKey mySubKey = myKey.OpenSubKey(sSubKeyPath, true) ?? myKey.CreateSubKey(sSubKeyPath, RegistryKeyPermissionCheck.ReadWriteSubTree);
+            // missing parents. A key that can't be opened or created (no rights) reports -1.
+            RegistryKey mySubKey;
+            try
+            {
+                mySubKey = myKey.OpenSubKey(sSubKeyPath, true) ?? myKey.CreateSubKey(sSubKeyPath, RegistryKeyPermissionCheck.ReadWriteSubTree);
+            }
+            catch (Exception e)
+            {
+                Log.Information(e.Message);
+                mySubKey = null;
+            }
             if (mySubKey == null)
             {
                 myKey.Close();
@@ -106,8 +115,18 @@ namespace com.hp.siam.biosconfig
         public static Int32 Delete(RegistryHive registryHive, string sSubKeyPath, string sKeyName)
         {
             RegistryKey myKey = RegistryKey.OpenBaseKey(registryHive, RegistryView.Registry64);
-            // Deleting from a missing subkey reports failure instead of creating the key.
-            RegistryKey mySubKey = myKey.OpenSubKey(sSubKeyPath, true);
+            // Deleting from a missing subkey, or one that can't be opened writable, reports failure
+            // instead of creating the key.
+            RegistryKey mySubKey;
+            try
+            {
+                mySubKey = myKey.OpenSubKey(sSubKeyPath, true);
+            }
+            catch (Exception e)
+            {
+                Log.Information(e.Message);
+                mySubKey = null;
+            }
             if (mySubKey == null)
             {
                 myKey.Close();

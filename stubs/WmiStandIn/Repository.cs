@@ -416,7 +416,8 @@ namespace System.Management
         /// <summary>
         /// HPBIOS_BIOSSettingInterface.SetBIOSSetting: Return 1 when no HP_BIOSSetting instance of
         /// the namespace has the Name; else stores the value (CurrentValue of an enumeration, IsSet
-        /// of a password, Value otherwise) and returns 0. The password is not checked.
+        /// of a password: 0 when it is empty after its &lt;utf-16/&gt; tag, Value otherwise) and
+        /// returns 0. The password is not checked.
         /// </summary>
         private static ManagementBaseObject SetBiosSetting(ManagementObject target, ManagementBaseObject inParams)
         {
@@ -446,7 +447,7 @@ namespace System.Management
             {
                 property = "IsSet";
                 type = "sint32";
-                text = value.Length > 0 ? "1" : "0";
+                text = (value.StartsWith("<utf-16/>") ? value.Substring(9) : value).Length > 0 ? "1" : "0";
             }
             XElement p0 = setting.Elements("property").FirstOrDefault(
                 p => string.Equals((string)p.Attribute("name"), property, StringComparison.OrdinalIgnoreCase));
