@@ -38,6 +38,7 @@ namespace PartC
             Assert.Equal(new object[] { "5", 0, "Operation succeeded." }, new object[] { s, sub, info });
 
             Assert.Equal(ItemDispositionCode.PF_NOTSUPPORTED, a.GetBiosSettingValue("No Such", out s));
+            Assert.Equal(ItemDispositionCode.PF_NOTSUPPORTED, a.GetBiosSettingValue("No Such", out i));
             Assert.Equal(ItemDispositionCode.PF_BAD_PARAM_STR, a.GetBiosSettingValue("Setup Password", out s, out sub, out info));
             Assert.Equal(new object[] { -2, "-2 Caller's output variable does not match the type of the requested setting" }, new object[] { sub, info });
             Assert.Equal(ItemDispositionCode.PF_BAD_PARAM_STR, a.GetBiosSettingValue("Owner's Tag", out i));
