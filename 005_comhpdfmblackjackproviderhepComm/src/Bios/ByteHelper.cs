@@ -66,8 +66,8 @@ namespace com.hp.dfm.blackjack.provider.hep.Common.Bios
         }
 
         /// <summary>
-        /// Copies the marshalled layout of a struct. fDeleteOld is set to true on a freshly
-        /// allocated, uninitialised buffer, and the buffer is not freed if marshalling throws.
+        /// Copies the marshalled layout of a struct. The freshly allocated buffer holds nothing to
+        /// delete, so fDeleteOld is false; the buffer is not freed if marshalling throws.
         /// </summary>
         public static byte[] GetBytes(object obj)
         {
@@ -77,7 +77,7 @@ namespace com.hp.dfm.blackjack.provider.hep.Common.Bios
 
             IntPtr pnt = Marshal.AllocHGlobal(size);
 
-            Marshal.StructureToPtr(obj, pnt, true);
+            Marshal.StructureToPtr(obj, pnt, false);
 
             Marshal.Copy(pnt, bytReturn, 0, size);
 

@@ -72,7 +72,7 @@ namespace ixvevo.OBVIZA.HEP.Helper
             int size = Marshal.SizeOf(obj);
             byte[] result = new byte[size];
             IntPtr ptr = Marshal.AllocHGlobal(size);
-            Marshal.StructureToPtr(obj, ptr, true);
+            Marshal.StructureToPtr(obj, ptr, false);
             Marshal.Copy(ptr, result, 0, size);
             Marshal.FreeHGlobal(ptr);
 
