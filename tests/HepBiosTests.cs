@@ -44,6 +44,7 @@ namespace PartA
             var p21 = P21State.FromBiosBlob(data);
             Assert.Equal(new object[] { P21ProvisionState.Provisioned, (byte)1, (byte)7, (byte)0x11, (byte)0x22 },
                 new object[] { p21.ProvisionState, p21.MajorVersion, p21.Counter[0], p21.P21Sign[0], p21.P21Kek[0] });
+            Assert.Equal(data.Skip(8).Take(32), p21.ProvisioningNonce);
         }
 
         [Theory]

@@ -26,8 +26,7 @@ namespace ixvevo.OBVIZA.HEP.Bios
 
         /// <summary>
         /// Reads at most 1024 bytes (40 + 256 + 256 + 472), so it fits the SIZE_1024 response.
-        /// Bytes 12 to 39 are never read, so ProvisioningNonce keeps its zeroed default when the
-        /// state is decoded this way.
+        /// Bytes 8 to 39 hold ProvisioningNonce; Counter is read from its first four bytes.
         /// </summary>
         public static P21State FromBiosBlob(byte[] data)
         {
@@ -41,6 +40,7 @@ namespace ixvevo.OBVIZA.HEP.Bios
 
             System.Array.Copy(data, 4, state.Capabilities, 0, state.Capabilities.Length);
             System.Array.Copy(data, 8, state.Counter, 0, state.Counter.Length);
+            System.Array.Copy(data, 8, state.ProvisioningNonce, 0, state.ProvisioningNonce.Length);
             System.Array.Copy(data, 40, state.P21Sign, 0, state.P21Sign.Length);
             System.Array.Copy(data, 40+state.P21Sign.Length, state.P21Kek, 0, state.P21Kek.Length);
             System.Array.Copy(data, 40 + state.P21Sign.Length + state.P21Kek.Length, state.Reserved, 0, state.Reserved.Length);
