@@ -27,6 +27,7 @@ namespace ixvevo.Platform.CPR_WMI_Provider.Common.Logs
                     {
                         level = (Level)Enum.Parse(typeof(Level), (string)oVal, true);
                     }
+                    policyKey.Close();
                 }
             }
             catch

@@ -215,6 +215,7 @@ namespace com.hp.dfm.blackjack.provider.hep.Common.Logs
 					{
 						iMaxFileSize = 1024;
 					}
+					rkPolicy.Close();
 				}
 				else
 				{

@@ -41,6 +41,7 @@ namespace ixvevo.OBVIZA.HEP.Logger
                             level = (Level) Enum.Parse(typeof (Level), (string) value, true);
                         }
                     }
+                    hklm.Close();
                 }
             }
             catch
@@ -316,6 +317,7 @@ namespace ixvevo.OBVIZA.HEP.Logger
                     {
                         iMaxFileSize = 1024;
                     }
+                    hklm.Close();
                 }
                 else
                 {

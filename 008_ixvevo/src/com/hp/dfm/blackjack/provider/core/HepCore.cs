@@ -65,7 +65,7 @@ namespace com.hp.dfm.blackjack.provider.core
                 p21.GetP21State(out state);
 
                 for (int i = 0; i < 4; i++)
-                    com.hp.siam.State.logger.verbose("Byte " + i + "=" + state.Capabilities[0]);
+                    com.hp.siam.State.logger.verbose("Byte " + i + "=" + state.Capabilities[i]);
 
                 // Bit 0 of the first capability byte sets hep and bit 1 sets cpr; a byte of 3
                 // gives "hep:true,cpr:true" and a byte of 2 gives "hep:false,cpr:true".
