@@ -898,7 +898,8 @@ namespace com.hp.siam.tpm
                 { 3010L, enTPM_STATUS_CODE.TPM_STATUS_SUCCESS_REBOOT },
                 { 3011L, enTPM_STATUS_CODE.TPM_STATUS_SUCCESS_ROLLBACK },
                 { 3012L, enTPM_STATUS_CODE.TPM_STATUS_FAILED_ROLLBACK },
-                { 3760808089L, enTPM_STATUS_CODE.TPM_STATUS_CANNOT_FIND_FIRMWARE_IMAGE },
+                // The tool's exit code arrives as a signed int, so this code is keyed by its int value.
+                { unchecked((int)3760808089L), enTPM_STATUS_CODE.TPM_STATUS_CANNOT_FIND_FIRMWARE_IMAGE },
                 { -104L, enTPM_STATUS_CODE.TPM_STATUS_MISSING_TPM_CONFIG },
                 { -105L, enTPM_STATUS_CODE.TPM_STATUS_UNSIGNED_TPM_CONFIG },
                 { -106L, enTPM_STATUS_CODE.TPM_STATUS_UNSIGNED_TPM_FIRMWARE },
