@@ -106,11 +106,10 @@ namespace Provider.GALRIREX
             try
             {
                 GALRIREX.Entities.GALRIREX data = GetGALRIREXReportSummary();
-                if (data != null)
+                if (data != null && data.DeviceHealthCode == deviceHealthCode)
                 {
                     return new HP_ImageAssistantSummary(data);
                 }
-                return null;
             }
             catch (Exception ex)
             {
