@@ -94,6 +94,11 @@ namespace PartB
             Assert.Equal(0, CoreFeatures.exec(doc.Substring(0, doc.IndexOf("</exec>") + 7) + "</siam>", out response));
             Assert.Equal("4097", (string)Env.Items(response)[0].Attribute("code"));
             Assert.Equal(received, Env.Received(machine, 0x12).Value);
+
+            // A machine without the firmware interface: the failed call is no success.
+            Env.Machine(null);
+            CoreFeatures.exec(doc.Substring(0, doc.IndexOf("</exec>") + 7) + "</siam>", out response);
+            Assert.Equal("65535", (string)Env.Items(response)[0].Attribute("code"));
         }
 
         private static string SiamDirectiveText(ItemDispositionCode code) => com.hp.siam.models.SiamDirective.ItemDispositionCodeDictionary[code];

@@ -47,6 +47,9 @@ namespace ixvevo.OBVIZA.HEP.WmiBios
                     out retVal,
                     dataIn,
                     out dataOut);
+                // A failed call (hr not 0) leaves retVal at Success, so our own error stands in for
+                // it; the same check follows every call below.
+                if (hr != 0) retVal = BiosReturnCode.Exception;
 
                 HpLogger.Log.Verbose(
                     string.Format("Get P21 State. Return code: {0} HRESULT: {1}", retVal, hr));
@@ -99,6 +102,7 @@ namespace ixvevo.OBVIZA.HEP.WmiBios
                     out retVal,
                     dataIn,
                     out dataOut);
+                if (hr != 0) retVal = BiosReturnCode.Exception;
             }
 
             HpLogger.Log.TraceOut();
@@ -164,6 +168,7 @@ namespace ixvevo.OBVIZA.HEP.WmiBios
                     out retVal,
                     dataIn,
                     out dataOut);
+                if (hr != 0) retVal = BiosReturnCode.Exception;
                 HpLogger.Log.Verbose(
                     string.Format("ProvisionP21PublicKeys. Return code: {0} HRESULT: {1}", retVal, hr));
             }
@@ -208,6 +213,7 @@ namespace ixvevo.OBVIZA.HEP.WmiBios
                     out retVal,
                     dataIn,
                     out dataOut);
+                if (hr != 0) retVal = BiosReturnCode.Exception;
 
                 HpLogger.Log.Verbose(
                     string.Format("UpdateDeprovisionP21SignPublicKey. Return code: {0} HRESULT: {1}", retVal, hr));
@@ -237,6 +243,7 @@ namespace ixvevo.OBVIZA.HEP.WmiBios
                     out retVal,
                     dataIn,
                     out dataOut);
+                if (hr != 0) retVal = BiosReturnCode.Exception;
 
                 HpLogger.Log.Verbose(
                     string.Format("UpdateDeprovisionP21SignPublicKey. Return code: {0} HRESULT: {1}", retVal, hr));
