@@ -161,20 +161,20 @@ namespace com.hp.siam.biosconfig
             {
                 // The branch follows the type of the live setting, whose current value is stored;
                 // any other type stores null.
-                var type = biosconfSettings.ReadSetting(sLableName).Type;
-                if (type.Equals(BiosSettingType.Numeric))
+                var setting = biosconfSettings.ReadSetting(sLableName);
+                if (setting.Type.Equals(BiosSettingType.Numeric))
                 {
-                    BiosNumericSetting o = biosconfSettings.ReadSetting(sLableName) as BiosNumericSetting;
+                    BiosNumericSetting o = setting as BiosNumericSetting;
                     _value = o.Value.ToString();
                 }
-                else if (type.Equals(BiosSettingType.Time))
+                else if (setting.Type.Equals(BiosSettingType.Time))
                 {
-                    BiosEnumerationSetting o = biosconfSettings.ReadSetting(sLableName) as BiosEnumerationSetting;
+                    BiosEnumerationSetting o = setting as BiosEnumerationSetting;
                     _value = o.Value.ToString();
                 }
-                else if (type.Equals(BiosSettingType.OrderedList))
+                else if (setting.Type.Equals(BiosSettingType.OrderedList))
                 {
-                    BiosOrderedListSetting o = biosconfSettings.ReadSetting(sLableName) as BiosOrderedListSetting;
+                    BiosOrderedListSetting o = setting as BiosOrderedListSetting;
                     _value = string.Join(",", o.Value);
                 }
                 else

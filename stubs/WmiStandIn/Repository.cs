@@ -447,7 +447,7 @@ namespace System.Management
             {
                 property = "IsSet";
                 type = "sint32";
-                text = (value.StartsWith("<utf-16/>") ? value.Substring(9) : value).Length > 0 ? "1" : "0";
+                text = (value.StartsWith("<utf-16/>") ? value.Substring("<utf-16/>".Length) : value).Length > 0 ? "1" : "0";
             }
             XElement p0 = setting.Elements("property").FirstOrDefault(
                 p => string.Equals((string)p.Attribute("name"), property, StringComparison.OrdinalIgnoreCase));
