@@ -1,4 +1,4 @@
-// Library example for 002 (CPR commands and settings) and 005 (HEP BIOS interface), for Mono's C# shell;
+// Library example for the CPR library (commands and settings) and the HEP BIOS interface, for Mono's C# shell;
 // README shows the command that runs it on the sample machine.
 using ixvevo.OBVIZA.HEP.Bios;
 using Cpr = ixvevo.Platform.CPR_WMI_Provider.Common;
