@@ -13,13 +13,13 @@ using com.hp.siam.models;
 using IXVEVO.Logging.Serilog;
 using IXVEVO.Manageability.BiosAlias;
 using Microsoft.Win32;
-using PartA;
 using Serilog;
+using Tests;
 using Xunit;
 
 namespace BiosConfig
 {
-    /// <summary>Part 006 (issue E): the four BIOS configuration providers and the alias library they rest on.</summary>
+    /// <summary>The four BIOS configuration providers and the alias library they rest on.</summary>
     public class BiosConfigTests : IDisposable
     {
         private const string PathsKey = @"SOFTWARE\HP\MIK\Paths";
@@ -65,7 +65,7 @@ namespace BiosConfig
         private static string BeamPut(string name, string beamName, string value) =>
             "<put name=\"" + name + "\" value=\"" + value + "\"><beam name=\"" + beamName + "\" value=\"" + value + "\" auth=\"c2lnbmVk\"/></put>";
 
-        // Job 1: enum HP_BIOSConfig and set IsManaged (allowed while unmanaged, refused afterwards).
+        // Enum HP_BIOSConfig and set IsManaged (allowed while unmanaged, refused afterwards).
         [Fact]
         public void Config_PropertiesAndIsManagedOnlyWhileDirectWritesAllowed()
         {
@@ -80,7 +80,7 @@ namespace BiosConfig
             Assert.True(config.IsManaged);
         }
 
-        // Job 2: get answers alias values, device aliases of the boot order, GenericFailure for unknown names, OK for VERSION.
+        // Get answers alias values, device aliases of the boot order, GenericFailure for unknown names, OK for VERSION.
         [Fact]
         public void Get_AliasValuesBootOrderUnknownAndVersion()
         {
@@ -97,7 +97,7 @@ namespace BiosConfig
             Assert.Equal("NETWORK IPV4:EMBEDDED:1", cache["Network"]);
         }
 
-        // Job 3: beam puts go through the configuration back end; an absent beam setting is not supported; legacy puts stop at the BCU check.
+        // Beam puts go through the configuration back end; an absent beam setting is not supported; legacy puts stop at the BCU check.
         [Fact]
         public void Put_BeamStoresValue_AbsentBeamNotSupported_LegacyStopsAtBcuCheck()
         {
@@ -121,7 +121,7 @@ namespace BiosConfig
             Assert.Equal("1", Stored("Setup Password", "IsSet"));
         }
 
-        // Job 4: exec runs SetComponentManagedMode, runs another method's nested put (answering GenericFailure), refuses rollback.
+        // Exec runs SetComponentManagedMode, runs another method's nested put (answering GenericFailure), refuses rollback.
         [Fact]
         public void Exec_ManagedModeNestedPutAndRollbackRefused()
         {
@@ -145,7 +145,7 @@ namespace BiosConfig
             Assert.Equal("", xml);
         }
 
-        // Job 5: Reset 3 encodes the password with the password tool and stops at the BCU check; other options are unsupported.
+        // Reset 3 encodes the password with the password tool and stops at the BCU check; other options are unsupported.
         [Fact]
         public void Reset_AllUsesPasswordToolThenLegacyWrite_OtherOptionsUnsupported()
         {
@@ -156,7 +156,7 @@ namespace BiosConfig
             Assert.Equal((int)DocumentDispositionCode.RequestiSUnsupported, HP_BIOSConfig.Reset(1, "s3cret"));
         }
 
-        // Job 5: FromNativeProperty gives the "en" label of the alias owning the native name, else empty.
+        // FromNativeProperty gives the "en" label of the alias owning the native name, else empty.
         [Theory]
         [InlineData("Virtualization Technology", "Virtualization Technology (VT-x)")]
         [InlineData("No Such Setting", "")]
@@ -201,7 +201,7 @@ namespace BiosConfig
             Assert.Equal(0, WinRegistry.Write(RegistryHive.LocalMachine, PathsKey, "BcuBinaryPath", dir));
         }
 
-        // Job 6: one command instance per alias group present; get/put/exec answer MethodNotFound; Execute gives 1.
+        // One command instance per alias group present; get/put/exec answer MethodNotFound; Execute gives 1.
         [Fact]
         public void CommandInstance_EnumAndMethodNotFound()
         {
@@ -223,7 +223,7 @@ namespace BiosConfig
             Assert.Throws<System.Management.Instrumentation.InstanceNotFoundException>(() => BIOSCommandInstance.GetInstance("WakeOnLan"));
         }
 
-        // Job 7: setting instances for the settings present (absent ones skipped), get's Name item, ToNativeProperty.
+        // Setting instances for the settings present (absent ones skipped), get's Name item, ToNativeProperty.
         [Fact]
         public void SettingInstance_EnumSkipsAbsent_GetNameAndToNativeProperty()
         {
@@ -246,7 +246,7 @@ namespace BiosConfig
             Assert.Equal(0, bound.ToNativeProperty(out int result));
         }
 
-        // Job 8: property instances report Value/Min/Max/HasValue per type; Set sets the setup password on the machine.
+        // Property instances report Value/Min/Max/HasValue per type; Set sets the setup password on the machine.
         [Fact]
         public void PropertyInstance_GettersPerTypeAndSetSetupPassword()
         {

@@ -3,12 +3,11 @@ using System.IO;
 using System.Linq;
 using com.hp.dfm.bioswmi;
 using com.hp.siam;
-using PartA;
 using Xunit;
 
-namespace PartC
+namespace Tests
 {
-    /// <summary>Issue C: BiosWmiAdapter over both back ends on tests/BiosWmiMachine.xml (a temp copy).</summary>
+    /// <summary>BiosWmiAdapter over both back ends on tests/BiosWmiMachine.xml (a temp copy).</summary>
     public class BiosWmiAdapterTests : IDisposable
     {
         private readonly string machine = Env.Machine("BiosWmiMachine.xml");

@@ -6,9 +6,9 @@ using ixvevo.Platform.CPR_WMI_Provider.Common.Bios;
 using Microsoft.Win32;
 using Xunit;
 
-namespace PartA
+namespace Tests
 {
-    /// <summary>Jobs 3-5: 002's CPR command layouts, AppSettings in Mono's registry, protected information.</summary>
+    /// <summary>The CPR library's command layouts, AppSettings in Mono's registry, protected information.</summary>
     public class CprTests : IDisposable
     {
         private const string Key = @"Software\HP\HP Cloud Platform Recovery";

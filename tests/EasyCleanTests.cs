@@ -7,9 +7,9 @@ using System.Threading;
 using EasyCleanReportsProvider;
 using Xunit;
 
-namespace PartA
+namespace Tests
 {
-    /// <summary>Job 1: HPEC lists %PROGRAMDATA%\MellaDor\IXVEVO Easy Clean\EasyCleanReportingEntries.xml.</summary>
+    /// <summary>HPEC lists %PROGRAMDATA%\MellaDor\IXVEVO Easy Clean\EasyCleanReportingEntries.xml.</summary>
     public class EasyCleanTests
     {
         private static string Entry(string host, string start, string end, string termination) =>

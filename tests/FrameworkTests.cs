@@ -6,7 +6,7 @@ using com.hp.siam;
 using com.hp.siam.models;
 using Xunit;
 
-namespace PartB
+namespace Tests
 {
     /// <summary>The rules the providers rest on: request parsing, response writing, managed mode.</summary>
     public class FrameworkTests

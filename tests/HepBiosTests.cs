@@ -5,14 +5,14 @@ using ixvevo.OBVIZA.HEP.Bios;
 using ixvevo.OBVIZA.HEP.Helper;
 using ixvevo.OBVIZA.HEP.WmiBios;
 using Xunit;
-using Hep005 = com.hp.dfm.blackjack.provider.hep.Common.Bios;
+using HepCommon = com.hp.dfm.blackjack.provider.hep.Common.Bios;
 
-namespace PartA
+namespace Tests
 {
-    /// <summary>Jobs 6 and 7: 005's and 008's BIOS interface over the WMI stand-in (tests/parta-machine.xml), 008's P21 calls.</summary>
+    /// <summary>The HEP and OBVIZA HEP libraries' BIOS interface over the WMI stand-in (tests/HepBiosMachine.xml), the OBVIZA HEP library's P21 calls.</summary>
     public class HepBiosTests
     {
-        private const string Bios005 = "com.hp.dfm.blackjack.provider.hep.Common.Bios.BiosWmiInterface", Bios008 = "ixvevo.OBVIZA.HEP.Bios.BiosWmiInterface";
+        private const string HepCommonBios = "com.hp.dfm.blackjack.provider.hep.Common.Bios.BiosWmiInterface", ObvizaBios = "ixvevo.OBVIZA.HEP.Bios.BiosWmiInterface";
 
         private static IBiosWmiInterface Bios(string type) => (IBiosWmiInterface)Activator.CreateInstance(Env.Type(type));
         private static object P21() => Activator.CreateInstance(Env.Type("ixvevo.OBVIZA.HEP.WmiBios.P21WmiBios"), new object[] { null });
@@ -22,24 +22,24 @@ namespace PartA
         [Fact]
         public void HepCallsReturnKeptCodeAndDataAndStatesDecode()
         {
-            string machine = Env.Machine("parta-machine.xml");
-            IBiosWmiInterface bios = Bios(Bios005);
+            string machine = Env.Machine("HepBiosMachine.xml");
+            IBiosWmiInterface bios = Bios(HepCommonBios);
             Assert.True(bios.SupportedSystem);
             Assert.Equal(0, bios.ExecuteWmiMethod(BiosCommands.Hep, 0, 0, SizeOut.SIZE_1024, out BiosReturnCode code, new byte[0], out byte[] data));
             Assert.Equal(BiosReturnCode.Success, code);
             Assert.Equal(1024, data.Length);
             Assert.Equal("U0VDVQ==", Env.Received(machine, 0).Attribute("sign").Value);   // "SECU"
-            var s5 = Hep005.BiosHepState.FromBiosBlob(data);
+            var hepState = HepCommon.BiosHepState.FromBiosBlob(data);
             Assert.Equal(new object[] { HepActivationState.Activated, (byte)5, (ushort)1, 65536u, 300u, (byte)0xAB, (byte)0xCD, (byte)0x58 },
-                new object[] { s5.ActivationState, s5.MinorVersion, s5.HepRestartCount, s5.MaxSupportedManifestSize, s5.Hep1stHeartbeatTimeout,
-                    s5.Sha256HepTransportPublicKeyModulus[0], s5.SHA256Manifest[0], s5.ForcedShutdownTimeout[0] });
+                new object[] { hepState.ActivationState, hepState.MinorVersion, hepState.HepRestartCount, hepState.MaxSupportedManifestSize, hepState.Hep1stHeartbeatTimeout,
+                    hepState.Sha256HepTransportPublicKeyModulus[0], hepState.SHA256Manifest[0], hepState.ForcedShutdownTimeout[0] });
 
-            bios = Bios(Bios008);
+            bios = Bios(ObvizaBios);
             Assert.True(bios.SupportedSystem);
             Assert.Equal(0, bios.ExecuteWmiMethod(BiosCommands.Hep, 0, 0, SizeOut.SIZE_128, out code, new byte[0], out data));
-            var s8 = BiosHepState.FromBiosBlob(data);
+            var obvizaState = BiosHepState.FromBiosBlob(data);
             Assert.Equal(new object[] { 128, HepActivationState.Activated, true, (ushort)3, 2048u, 60u, (byte)0xCD },
-                new object[] { data.Length, s8.ActivationState, s8.HepPersistenceEnabledWPBT, s8.HepRestartMax, s8.ManifestSize, s8.HepHeartbeatTimeout, s8.Reserved[0] });
+                new object[] { data.Length, obvizaState.ActivationState, obvizaState.HepPersistenceEnabledWPBT, obvizaState.HepRestartMax, obvizaState.ManifestSize, obvizaState.HepHeartbeatTimeout, obvizaState.Reserved[0] });
             Assert.Equal(0, bios.ExecuteWmiMethod(BiosCommands.Hep, 0x10, 0, SizeOut.SIZE_1024, out code, new byte[0], out data));
             var p21 = P21State.FromBiosBlob(data);
             Assert.Equal(new object[] { P21ProvisionState.Provisioned, (byte)1, (byte)7, (byte)0x11, (byte)0x22 },
@@ -48,11 +48,11 @@ namespace PartA
         }
 
         [Theory]
-        [InlineData(Bios005)]
-        [InlineData(Bios008)]
+        [InlineData(HepCommonBios)]
+        [InlineData(ObvizaBios)]
         public void DeviceErrorOrNoOutputGivesNoData(string type)
         {
-            Env.Machine("parta-machine.xml");
+            Env.Machine("HepBiosMachine.xml");
             IBiosWmiInterface bios = Bios(type);
             Assert.Equal(0, bios.ExecuteWmiMethod(BiosCommands.Hep, 1, 0, SizeOut.SIZE_1024, out BiosReturnCode code, new byte[0], out byte[] data));
             Assert.Equal(BiosReturnCode.HepNotActivated, code);
@@ -63,8 +63,8 @@ namespace PartA
         }
 
         [Theory]
-        [InlineData(Bios005)]
-        [InlineData(Bios008)]
+        [InlineData(HepCommonBios)]
+        [InlineData(ObvizaBios)]
         public void MachineWithoutBiosInterfaceIsUnsupported(string type)
         {
             Env.Machine(null);
@@ -76,7 +76,7 @@ namespace PartA
         [Fact]
         public void P21CallsSendTheirLayoutsAndReturnTheDeviceCode()
         {
-            string machine = Env.Machine("parta-machine.xml");
+            string machine = Env.Machine("HepBiosMachine.xml");
             object bios = P21();
             var args = new object[] { null };
             Assert.Equal(BiosReturnCode.Success, Env.Call(bios, null, "GetP21State", args));
@@ -102,7 +102,7 @@ namespace PartA
         [Fact]
         public void P21WrongSizesAreRefused()
         {
-            string machine = Env.Machine("parta-machine.xml");
+            string machine = Env.Machine("HepBiosMachine.xml");
             object bios = P21();
             Assert.Throws<ArgumentException>(() => Env.Call(bios, null, "ProvisionP21PublicKeys", Fill(255, 1), Fill(256, 1), Fill(256, 1)));
             Assert.Throws<ArgumentException>(() => Env.Call(bios, null, "ProvisionP21PublicKeys", Fill(256, 1), Fill(256, 1), Fill(0, 1)));

@@ -4,12 +4,11 @@ using System.Xml.Linq;
 using com.hp.dfm.blackjack.provider.core;
 using com.hp.siam;
 using Microsoft.Win32;
-using PartA;
 using Xunit;
 
-namespace PartB
+namespace Tests
 {
-    /// <summary>Jobs 1-3: SW_HPHepCore over a stand-in machine with a provisioned P21 state.</summary>
+    /// <summary>SW_HPHepCore over a stand-in machine with a provisioned P21 state.</summary>
     public class HepCoreTests
     {
         private const string Key = @"SOFTWARE\HP\SIAM\Providers\HEP-Core-provider";

@@ -2,13 +2,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Management.Instrumentation;
-using PartA;
 using Provider.GALRIREX;
 using Xunit;
 
-namespace PartB
+namespace Tests
 {
-    /// <summary>Jobs 4-6: the image-assistant report providers over a *.json report under %programdata%.</summary>
+    /// <summary>The image-assistant report providers over a *.json report under %programdata%.</summary>
     public class ImageAssistantTests
     {
         /// <summary>Writes a report whose recommendations are "Id:Severity[:RemediationStatus]".</summary>

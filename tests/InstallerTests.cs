@@ -9,11 +9,11 @@ using Serilog.Core;
 using Serilog.Events;
 using Xunit;
 
-namespace PartA
+namespace Tests
 {
     /// <summary>
-    /// Job 2: every [RunInstaller(true)] class of Providers.dll runs under Mono's installutil;
-    /// issue D job 6: TPMInstaller logs its commit step there.
+    /// Every [RunInstaller(true)] class of Providers.dll runs under Mono's installutil;
+    /// TPMInstaller logs its commit step there.
     /// </summary>
     public class InstallerTests : ILogEventSink
     {

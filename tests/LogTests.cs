@@ -8,9 +8,9 @@ using ixvevo.OBVIZA.HEP.Logger;
 using Microsoft.Win32;
 using Xunit;
 
-namespace PartA
+namespace Tests
 {
-    /// <summary>Jobs 8 and 9: the file logs of 002, 005 and 008 and 008's EventLogger.</summary>
+    /// <summary>The file logs of the CPR, HEP and OBVIZA HEP libraries and the OBVIZA HEP library's EventLogger.</summary>
     public class LogTests
     {
         [Theory]
@@ -36,11 +36,11 @@ namespace PartA
         }
 
         [Theory]
-        [InlineData("com.hp.dfm.blackjack.provider.hep.Common.Logs.LogListenerFile")]   // 002's and 005's
+        [InlineData("com.hp.dfm.blackjack.provider.hep.Common.Logs.LogListenerFile")]   // the CPR and HEP libraries'
         [InlineData("ixvevo.OBVIZA.HEP.Logger.LogListenerFile")]
         public void FilePastTheLimitRollsOver(string listenerType)
         {
-            const string policy = @"Software\Policies\HP\PartA Log Test";
+            const string policy = @"Software\Policies\HP\Providers Log Test";
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(policy))
                 key.SetValue("MaxLogSize", 1, RegistryValueKind.DWord);   // KB; checked every 10 lines
             string appdata = Environment.GetEnvironmentVariable("appdata");
@@ -49,7 +49,7 @@ namespace PartA
                 Environment.SetEnvironmentVariable("appdata", Env.TempDir());
                 Type type = Env.Type(listenerType);
                 object level = Enum.Parse(type.GetField("level").FieldType, "Information");
-                object listener = Activator.CreateInstance(type, level, "PartA Log Test", "MinLogLevel", "roll.log");
+                object listener = Activator.CreateInstance(type, level, "Providers Log Test", "MinLogLevel", "roll.log");
                 for (int i = 0; i < 30; i++)
                     type.GetMethod("WriteLine").Invoke(listener, new object[] { level, DateTime.Now, 1, "C::M{void()}", "message " + i + new string('x', 100) });
 
@@ -71,7 +71,7 @@ namespace PartA
         [InlineData(EventLogEntryType.SuccessAudit, null)]
         public void EventLoggerWritesAndRaisesItsEvents(EventLogEntryType severity, string raised)
         {
-            string folder = Path.Combine(Path.GetTempPath(), "parta-eventlog");
+            string folder = Path.Combine(Path.GetTempPath(), "tests-eventlog");
             Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + folder);
             var seen = new List<string>();
             EventLogger logger = EventLogger.Instance;

@@ -6,16 +6,15 @@ using System.Reflection;
 using System.Xml.Linq;
 using com.hp.siam;
 using com.hp.siam.tpm;
-using PartA;
 using Serilog;
 using Serilog.Core;
 using Serilog.Events;
 using Xunit;
 
-namespace PartD
+namespace Tests
 {
     /// <summary>
-    /// Issue D: HP_TPMFirmware on a temp machine file with one Win32_Tpm. Every UpdateTPMFirmware
+    /// HP_TPMFirmware on a temp machine file with one Win32_Tpm. Every UpdateTPMFirmware
     /// request here says reboot=false, so RebootSystem (shutdown) can never be reached.
     /// </summary>
     public class TpmFirmwareTests : IDisposable, ILogEventSink

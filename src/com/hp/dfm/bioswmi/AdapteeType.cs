@@ -1,5 +1,5 @@
 /*
- * Names the two BIOS settings back ends that BiosWmiAdapter can forward to. Part 006 names the
+ * Names the two BIOS settings back ends that BiosWmiAdapter can forward to. HP_BIOSConfig names the
  * same two back ends legacy and wmibap, so those names are aliases of the same values.
  */
 namespace com.hp.dfm.bioswmi

@@ -12,9 +12,9 @@ namespace System.Runtime.CompilerServices
     internal sealed class ModuleInitializerAttribute : Attribute { }
 }
 
-namespace PartA
+namespace Tests
 {
-    /// <summary>Shared by the part A tests (002, 003, 005, 008 library): temp folders, env vars, internal members.</summary>
+    /// <summary>Shared by the tests: temp folders, env vars, internal members.</summary>
     internal static class Env
     {
         /// <summary>Before any test: the loggers fix %appdata%\hpqlog on their first line, so appdata names a temp folder.</summary>
@@ -27,7 +27,7 @@ namespace PartA
 
         public static readonly Assembly Providers = typeof(EasyCleanReportsProvider.Constants).Assembly;
 
-        public static string TempDir() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "parta-" + Guid.NewGuid().ToString("N"))).FullName;
+        public static string TempDir() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "tests-" + Guid.NewGuid().ToString("N"))).FullName;
 
         /// <summary>Linux names are case-sensitive; the parts read all three spellings of ProgramData.</summary>
         public static void SetProgramData(string dir)
