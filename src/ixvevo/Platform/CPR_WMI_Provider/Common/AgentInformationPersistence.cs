@@ -10,7 +10,7 @@ namespace ixvevo.Platform.CPR_WMI_Provider.Common
     /// </summary>
     internal static class AgentInformationPersistence
     {
-        private static readonly byte[] _Value = Encoding.UTF8.GetBytes("<agent-entropy-placeholder>");
+        private static readonly byte[] _Entropy = Encoding.UTF8.GetBytes("<agent-entropy-placeholder>");
 
         public static string Get()
         {
@@ -20,7 +20,7 @@ namespace ixvevo.Platform.CPR_WMI_Provider.Common
             {
                 if (AppSettings.AgentInformation != null)
                 {
-                    byte[] data = ProtectedData.Unprotect(AppSettings.AgentInformation, _Value, DataProtectionScope.LocalMachine);
+                    byte[] data = ProtectedData.Unprotect(AppSettings.AgentInformation, _Entropy, DataProtectionScope.LocalMachine);
                     result = Encoding.UTF8.GetString(data);
                     HpLogger.Log.Verbose("Agent Information Get");
                 }
@@ -48,7 +48,7 @@ namespace ixvevo.Platform.CPR_WMI_Provider.Common
             {
                 if (!string.IsNullOrWhiteSpace(agentInformation))
                 {
-                    AppSettings.AgentInformation = ProtectedData.Protect(Encoding.UTF8.GetBytes(agentInformation), _Value, DataProtectionScope.LocalMachine);
+                    AppSettings.AgentInformation = ProtectedData.Protect(Encoding.UTF8.GetBytes(agentInformation), _Entropy, DataProtectionScope.LocalMachine);
                 }
                 else
                     AgentInformationPersistence.Clear();

@@ -10,7 +10,7 @@ namespace ixvevo.Platform.CPR_WMI_Provider.Common
     /// </summary>
     internal static class CustomInformationPersistence
     {
-        private static readonly byte[] _Value = Encoding.UTF8.GetBytes("<custom-entropy-placeholder>");
+        private static readonly byte[] _Entropy = Encoding.UTF8.GetBytes("<custom-entropy-placeholder>");
 
         public static string Get()
         {
@@ -20,7 +20,7 @@ namespace ixvevo.Platform.CPR_WMI_Provider.Common
             {
                 if (AppSettings.CustomInformation != null)
                 {
-                    byte[] data = ProtectedData.Unprotect(AppSettings.CustomInformation, _Value, DataProtectionScope.LocalMachine);
+                    byte[] data = ProtectedData.Unprotect(AppSettings.CustomInformation, _Entropy, DataProtectionScope.LocalMachine);
                     result = Encoding.UTF8.GetString(data);
                     HpLogger.Log.Verbose("Custom Information Get");
                 }
@@ -49,7 +49,7 @@ namespace ixvevo.Platform.CPR_WMI_Provider.Common
             {
                 if (AppSettings.GetCustomInformationForIndex(index) != null)
                 {
-                    byte[] data = ProtectedData.Unprotect(AppSettings.GetCustomInformationForIndex(index), _Value, DataProtectionScope.LocalMachine);
+                    byte[] data = ProtectedData.Unprotect(AppSettings.GetCustomInformationForIndex(index), _Entropy, DataProtectionScope.LocalMachine);
                     result = Encoding.UTF8.GetString(data);
                     HpLogger.Log.Verbose("Custom Information Get for failover index: " + index.ToString());
                 }
@@ -77,7 +77,7 @@ namespace ixvevo.Platform.CPR_WMI_Provider.Common
             {
                 if (!string.IsNullOrWhiteSpace(customInformation))
                 {
-                    AppSettings.CustomInformation = ProtectedData.Protect(Encoding.UTF8.GetBytes(customInformation), _Value, DataProtectionScope.LocalMachine);
+                    AppSettings.CustomInformation = ProtectedData.Protect(Encoding.UTF8.GetBytes(customInformation), _Entropy, DataProtectionScope.LocalMachine);
                 }
                 else
                 {
@@ -103,7 +103,7 @@ namespace ixvevo.Platform.CPR_WMI_Provider.Common
             {
                 if (!string.IsNullOrWhiteSpace(customInformation))
                 {
-                    AppSettings.SetCustomInformationForIndex(ProtectedData.Protect(Encoding.UTF8.GetBytes(customInformation), _Value, DataProtectionScope.LocalMachine), index);
+                    AppSettings.SetCustomInformationForIndex(ProtectedData.Protect(Encoding.UTF8.GetBytes(customInformation), _Entropy, DataProtectionScope.LocalMachine), index);
                 }
                 else
                 {

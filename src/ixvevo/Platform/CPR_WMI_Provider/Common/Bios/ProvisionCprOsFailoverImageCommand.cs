@@ -60,14 +60,14 @@ namespace ixvevo.Platform.CPR_WMI_Provider.Common.Bios
 
 				// 2 bytes
 				byte[] uriByteSizeBytes = new byte[2];
-				int uribytes = 9 + provisionCommand.UsernameByteSize + provisionCommand.PasswordByteSize;
-				Array.Copy(commandBytes, uribytes, uriByteSizeBytes, 0, uriByteSizeBytes.Length);
+				int uriByteSizeIndex = 9 + provisionCommand.UsernameByteSize + provisionCommand.PasswordByteSize;
+				Array.Copy(commandBytes, uriByteSizeIndex, uriByteSizeBytes, 0, uriByteSizeBytes.Length);
 				provisionCommand.UriByteSize = BitConverter.ToUInt16(uriByteSizeBytes, 0);
 				HpLogger.Log.Verbose("Failover Uri Byte Size: " + provisionCommand.UriByteSize);
 
 				//X bytes
 				byte[] uriBytes = new byte[provisionCommand.UriByteSize];
-				Array.Copy(commandBytes, uribytes+2, uriBytes, 0, provisionCommand.UriByteSize);
+				Array.Copy(commandBytes, uriByteSizeIndex+2, uriBytes, 0, provisionCommand.UriByteSize);
 				provisionCommand.Uri = System.Text.Encoding.ASCII.GetString(uriBytes);
 				HpLogger.Log.Verbose("Failover uri: " + provisionCommand.Uri);
 			}

@@ -193,7 +193,7 @@ namespace ixvevo.Platform.CPR_WMI_Provider.Common.Logs
                 //	Thread Id
                 //	callers class and method
                 DateTime now = DateTime.Now;
-                var sfThreadId = GetCurrentThreadId();
+                var threadId = GetCurrentThreadId();
 
                 //  Get the call stack
                 var st = new StackTrace();
@@ -212,7 +212,7 @@ namespace ixvevo.Platform.CPR_WMI_Provider.Common.Logs
                 {
                     if (level >= listener.level)
                     {
-                        listener.WriteLine(level, now, sfThreadId, methodName, value);
+                        listener.WriteLine(level, now, threadId, methodName, value);
                     }
                 }
             }
