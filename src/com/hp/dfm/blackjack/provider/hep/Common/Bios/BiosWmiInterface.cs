@@ -98,7 +98,7 @@ namespace com.hp.dfm.blackjack.provider.hep.Common.Bios
         /// <summary>
         /// Returns 0 when the WMI call itself succeeded. In that case the firmware result is in
         /// returnCode. Otherwise it returns a COM or WMI error code, or 0x35 for any other
-        /// exception. dataOut is set only on Success when sizeOut is not None.
+        /// exception. dataOut is set only on Success when sizeOut is not SIZE_0.
         /// </summary>
         public int ExecuteWmiMethod(BiosCommands cmd, uint cmdType, uint sizeIn, SizeOut sizeOut, out BiosReturnCode returnCode, byte[] dataIn, out byte[] dataOut)
         {
