@@ -481,9 +481,9 @@ namespace com.hp.siam.tpm
                             // families rather than exact builds. For example, a chip reporting
                             // 7.63 maps to TPM20. If the target is TPM20, the no-BIN-file result
                             // becomes success. If the families differ, the original code is kept.
-                            enTARGET_VER eCurrentVerNull;
-                            GetCurrentFirmwareVersion(out eCurrentVerNull);
-                            if (eCurrentVerNull == eTargetVer)
+                            enTARGET_VER eCurrentFamily;
+                            GetCurrentFirmwareVersion(out eCurrentFamily);
+                            if (eCurrentFamily == eTargetVer)
                             {
                                 State.logger.information("TPM firmware is already set to expected version.");
                                 eStatus = enTPM_STATUS_CODE.TPM_STATUS_SUCCESS;
@@ -618,13 +618,13 @@ namespace com.hp.siam.tpm
                         // "7.63.3353.0" becomes "7.63", so build numbers within a family all map
                         // to one enum value. A string with no dot has fewer than two fields and is
                         // reported as unsupported.
-                        string[] array2 = manufacturerVersion.Split(new char[] { '.' });
-                        if (array2.Length > 1)
+                        string[] asVersionFields = manufacturerVersion.Split(new char[] { '.' });
+                        if (asVersionFields.Length > 1)
                         {
                             // Only these major.minor pairs are accepted. To support a new chip
                             // firmware, add a case here, an enCURRENT_VER member, and a family
                             // mapping in the overload below.
-                            switch (array2[0] + "." + array2[1])
+                            switch (asVersionFields[0] + "." + asVersionFields[1])
                             {
                                 case "6.40":
                                     eCurrentFirmwareVersion = enCURRENT_VER.TPM12_640;
@@ -823,7 +823,7 @@ namespace com.hp.siam.tpm
                 {
                     if (eTargetVer == u.Item1)
                     {
-                        sBinFile = u.Item2.ToString();
+                        sBinFile = u.Item2;
                         eFirmwareUpdate = enDETERMINE_FIRMWARE_UPDATE_FILE.SUPPORTED_UPDATE;
                     }
 
@@ -905,7 +905,7 @@ namespace com.hp.siam.tpm
                 { -106L, enTPM_STATUS_CODE.TPM_STATUS_UNSIGNED_TPM_FIRMWARE },
                 { -107L, enTPM_STATUS_CODE.TPM_STATUS_INVALID_TARGET_VERSION },
             }
-            .TryGetValue((Int64)iStatusCode, out eStatusCode);
+            .TryGetValue(iStatusCode, out eStatusCode);
 
             // The log asks for an explicit mapping so that new tool codes stop collapsing into
             // unknown error.
