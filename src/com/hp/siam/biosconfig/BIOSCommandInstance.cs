@@ -136,7 +136,7 @@ namespace com.hp.siam.biosconfig
 			Log.Information("Received I0 - get");
 
             DocumentParser parser = new DocumentParser();
-			var getDirectives = new List<SiamDirective>();
+			List<SiamDirective> getDirectives;
 			bool rollback = false;
 			var getRequestStatus = parser.DecodeRequestDirectives(xmlDocument, out getDirectives, out rollback, SiamRequestDirectiveType.GET);
 

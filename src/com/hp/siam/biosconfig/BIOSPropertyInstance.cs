@@ -80,14 +80,14 @@ namespace com.hp.siam.biosconfig
 
             using (BiosConfiguration bcu = new BiosConfiguration())
             {
-                CollectionOf<AliasSetting> CollectionOf = new Builder(string.Empty).FromEmbeddedAliasFile();
+                CollectionOf<AliasSetting> aliasSettings = new Builder(string.Empty).FromEmbeddedAliasFile();
                 bcu.ReadSettings();
                 // ToString is called before the null check, so a null collection throws here and
                 // the guard below never takes effect.
-                Log.Information("Alias Name {0}", CollectionOf.ToString());
-                if (CollectionOf != null)
+                Log.Information("Alias Name {0}", aliasSettings.ToString());
+                if (aliasSettings != null)
                 {
-                    foreach (AliasSetting setting in CollectionOf)
+                    foreach (AliasSetting setting in aliasSettings)
                     {
                         foreach (var item in setting.Settings)
                         {
@@ -258,11 +258,11 @@ namespace com.hp.siam.biosconfig
 			{
 				using (BiosConfiguration bcu = new BiosConfiguration())
 				{
-					CollectionOf<AliasSetting> CollectionOf = new Builder(string.Empty).FromEmbeddedAliasFile();
+					CollectionOf<AliasSetting> aliasSettings = new Builder(string.Empty).FromEmbeddedAliasFile();
 
-					if (CollectionOf != null)
+					if (aliasSettings != null)
 					{
-						foreach (AliasSetting setting in CollectionOf)
+						foreach (AliasSetting setting in aliasSettings)
 						{
 							foreach (var item in setting.Settings)
 							{
@@ -311,14 +311,13 @@ namespace com.hp.siam.biosconfig
 
 		/// <summary>
 		/// This calls SetSetupPassword with the new value and the current password (empty by
-		/// default). The result is cast to uint as the task's return code. The instance's own label
+		/// default). The result is the task's return code. The instance's own label
 		/// plays no part.
 		/// </summary>
 		[ManagementTask]
 		public uint Set(string value, string existvalue = "")
 		{
-			var parserStatus = biosconfSettings.SetSetupPassword(value, existvalue);
-			return (uint)parserStatus;
+			return biosconfSettings.SetSetupPassword(value, existvalue);
 		}
 
 		#endregion

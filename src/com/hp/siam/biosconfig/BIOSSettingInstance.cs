@@ -58,15 +58,15 @@ namespace com.hp.siam.biosconfig
             {
                 using (BiosConfiguration bcu = new BiosConfiguration())
                 {
-                    CollectionOf<AliasSetting> CollectionOf = new Builder(string.Empty).FromEmbeddedAliasFile();
+                    CollectionOf<AliasSetting> aliasSettings = new Builder(string.Empty).FromEmbeddedAliasFile();
                     bcu.ReadSettings();
                     // ToString runs before the null check, so a null collection throws here. The
                     // outer catch then logs it and the method falls through to
                     // InstanceNotFoundException.
-                    Log.Information("Alias Name {0}", CollectionOf.ToString());
-                    if (CollectionOf != null)
+                    Log.Information("Alias Name {0}", aliasSettings.ToString());
+                    if (aliasSettings != null)
                     {
-                        foreach (AliasSetting setting in CollectionOf)
+                        foreach (AliasSetting setting in aliasSettings)
                         {
                             foreach (var item in setting.Settings)
                             {
@@ -115,12 +115,12 @@ namespace com.hp.siam.biosconfig
 
             using (BiosConfiguration bcu = new BiosConfiguration())
             {
-                CollectionOf<AliasSetting> CollectionOf = new Builder(string.Empty).FromEmbeddedAliasFile();
+                CollectionOf<AliasSetting> aliasSettings = new Builder(string.Empty).FromEmbeddedAliasFile();
                 bcu.ReadSettings();
-                Log.Information("Alias Name {0}", CollectionOf.ToString());
-                if (CollectionOf != null)
+                Log.Information("Alias Name {0}", aliasSettings.ToString());
+                if (aliasSettings != null)
                 {
-                    foreach (AliasSetting setting in CollectionOf)
+                    foreach (AliasSetting setting in aliasSettings)
                     {
                         foreach (var item in setting.Settings)
                         {
@@ -200,8 +200,8 @@ namespace com.hp.siam.biosconfig
         public int ToNativeProperty(out int sResult)
         {
             sResult = 1;
-            var CollectionOf = new Builder(string.Empty).FromEmbeddedAliasFile();
-            foreach (AliasSetting setting in CollectionOf)
+            var aliasSettings = new Builder(string.Empty).FromEmbeddedAliasFile();
+            foreach (AliasSetting setting in aliasSettings)
             {
                 foreach (var item in setting.Settings)
                 {

@@ -121,8 +121,8 @@ namespace com.hp.siam.biosconfig
 
                 // Reading the file can throw, and an exception propagates to the caller and skips
                 // the delete below.
-                Byte[] snoopedPasswordArray = ReadPasswordBinFile(passwordBinFile);
-                base64Password = Convert.ToBase64String(snoopedPasswordArray);
+                Byte[] passwordBinArray = ReadPasswordBinFile(passwordBinFile);
+                base64Password = Convert.ToBase64String(passwordBinArray);
 
                 // Remove Password binary file created.
                 if (File.Exists(passwordBinFile))

@@ -102,7 +102,7 @@ namespace com.hp.siam.biosconfig
         private static SiamGetItemResponse evaluateGetOperation(SiamGet operation)
         {
             Log.Information("operation.Name = '{0}'", operation.Name);
-            var response = new SiamGetItemResponse();
+            SiamGetItemResponse response;
             // "VERSION" is matched without regard to case. It is answered OK without a value and
             // never reaches the BIOS.
             if (operation.Name.ToUpper() == "VERSION")
@@ -523,7 +523,7 @@ namespace com.hp.siam.biosconfig
                 Name = sSettingName,
                 Subcode = responseSubcode,
                 SubcodeInfo = responseCause,
-                Info = SiamDirective.ItemDispositionCodeDictionary[(ItemDispositionCode)responseCode]
+                Info = SiamDirective.ItemDispositionCodeDictionary[responseCode]
             };
         }
 
@@ -796,30 +796,29 @@ namespace com.hp.siam.biosconfig
         [ManagementTask]
         public static int Reset(int reset, string biosPassword)
         {
-            int resetOptions = reset;
-            SiamPutItemResponse code = null;
+            SiamPutItemResponse response = null;
             // The password is converted to Base64 in place before it is passed as the BAP.
             BiosPasswordHelper.CreateBase64String(biosPassword, ref biosPassword);
             // Only the All option is carried out. Settings, Security and any other value return as
             // unsupported without touching the BIOS.
-            if (resetOptions == (int)ResetOptions.All)
+            if (reset == (int)ResetOptions.All)
             {
-                code = SetBiosSettingValue("_ResetFactoryDefaults", "Yes", null, biosPassword);
-                Log.Information("SetBiosSettingValue() result, sName = '{0}', strValue = '{1}', code = '{2}'", "_ResetFactoryDefaults", "Yes", code);
+                response = SetBiosSettingValue("_ResetFactoryDefaults", "Yes", null, biosPassword);
+                Log.Information("SetBiosSettingValue() result, sName = '{0}', strValue = '{1}', code = '{2}'", "_ResetFactoryDefaults", "Yes", response);
                 // The security reset is sent only if the alias file maps this name to a different
                 // native name. When it runs, its code replaces the factory-reset code in the
                 // return value.
                 if (IXVEVO.Manageability.BiosAlias.AliasUtils.GetActualSettingName("_ResetSecurityDefaults") != "_ResetSecurityDefaults")
                 {
-                    code = SetBiosSettingValue("_ResetSecurityDefaults", "Enable", null, biosPassword);
-                    Log.Information("SetBiosSettingValue() result, sName = '{0}', strValue = '{1}', code = '{2}'", "_ResetSecurityDefaults", "Enable", code);
+                    response = SetBiosSettingValue("_ResetSecurityDefaults", "Enable", null, biosPassword);
+                    Log.Information("SetBiosSettingValue() result, sName = '{0}', strValue = '{1}', code = '{2}'", "_ResetSecurityDefaults", "Enable", response);
                 }
             }
             else
             {
                 return (int)DocumentDispositionCode.RequestiSUnsupported;
             }
-            return code.Code;
+            return response.Code;
         }
 
         [ManagementTask]
