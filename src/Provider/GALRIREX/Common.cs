@@ -16,15 +16,14 @@ namespace Provider.GALRIREX
         /// <returns>GALRIREX Data</returns>
         public static GALRIREX.Entities.GALRIREX GetGALRIREXReportData()
         {
-            string programdDataFolderPath = Environment.GetEnvironmentVariable("programdata") ?? "C:\\ProgramData";
-            string[] recommendationsFolderPath = Directory.GetFiles(Path.Combine(programdDataFolderPath, RecommendationConstants.GalrirexReportPath), "*.json");
-            if (recommendationsFolderPath.Length > 0)
+            string programDataFolderPath = Environment.GetEnvironmentVariable("programdata") ?? "C:\\ProgramData";
+            string[] reportFiles = Directory.GetFiles(Path.Combine(programDataFolderPath, RecommendationConstants.GalrirexReportPath), "*.json");
+            if (reportFiles.Length > 0)
             {
-                var galrirexReport = File.ReadAllText(recommendationsFolderPath[0]);
+                var galrirexReport = File.ReadAllText(reportFiles[0]);
                 if (!string.IsNullOrEmpty(galrirexReport))
                 {
-                    GALRIREX.Entities.GALRIREX galrirexData = JsonConvert.DeserializeObject<GALRIREXData>(galrirexReport).GALRIREX;
-                    return galrirexData;
+                    return JsonConvert.DeserializeObject<GALRIREXData>(galrirexReport).GALRIREX;
                 }
             }
             return null;

@@ -6,12 +6,12 @@ using com.hp.siam;
 using com.hp.siam.attributes;
 using Provider.GALRIREX.Entities;
 using System.Management.Instrumentation;
-/// <summary>
-/// HP_ImageAssistantRecommendation
-/// </summary>
-/// <exception cref="InstanceNotFoundException">The object was not found.</exception>
 namespace Provider.GALRIREX
 {
+    /// <summary>
+    /// HP_ImageAssistantRecommendation
+    /// </summary>
+    /// <exception cref="InstanceNotFoundException">The object was not found.</exception>
     [SiamProvider(CorrelationID = RecommendationConstants.CorrelationId, Version = RecommendationConstants.BaseVersion, ID = RecommendationConstants.Id, Description = RecommendationConstants.ProviderDescription, Publisher = RecommendationConstants.Publisher, SupportsRollback = false)]
     [ManagementEntity(Name = RecommendationConstants.WmiClassName, Singleton = false)]
     [ManagementQualifier(RecommendationConstants.Description, Value = RecommendationConstants.ManagementQualifierDescription)]

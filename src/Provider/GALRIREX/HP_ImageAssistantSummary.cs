@@ -93,10 +93,10 @@ namespace Provider.GALRIREX
         [ManagementEnumerator]
         public static IEnumerable Instances()
         {
-            GALRIREX.Entities.GALRIREX hpEntity = GetGALRIREXReportSummary();
-            if (hpEntity != null)
+            GALRIREX.Entities.GALRIREX data = GetGALRIREXReportSummary();
+            if (data != null)
             {
-                yield return new HP_ImageAssistantSummary(hpEntity);
+                yield return new HP_ImageAssistantSummary(data);
             }
         }
 
