@@ -199,9 +199,7 @@ namespace ixvevo.OBVIZA.HEP.WmiBios
 
             lock (locker)
             {
-                byte[] dataIn = new byte[p21Signature.Length + p21Blob.Length];
-
-                dataIn = ByteHelper.Combine(new[] { p21Signature, p21Blob });
+                byte[] dataIn = ByteHelper.Combine(new[] { p21Signature, p21Blob });
 
                 byte[] dataOut;
 

@@ -69,14 +69,14 @@ namespace com.hp.dfm.blackjack.provider.core
 
                 // Bit 0 of the first capability byte sets hep and bit 1 sets cpr; a byte of 3
                 // gives "hep:true,cpr:true" and a byte of 2 gives "hep:false,cpr:true".
-                int Kek = (( state.Capabilities[0] & 1));
-                int Cap = ((state.Capabilities[0] & 2));
+                int hep = (( state.Capabilities[0] & 1));
+                int cpr = ((state.Capabilities[0] & 2));
 
                 String res = "";
 
-                res = "hep:" + ((Kek == 1) ? "true" : "false");
+                res = "hep:" + ((hep == 1) ? "true" : "false");
                 res = res + ",";
-                res = res + "cpr:" + ((Cap == 2) ? "true" : "false");
+                res = res + "cpr:" + ((cpr == 2) ? "true" : "false");
 
                 return res;
             }
@@ -120,7 +120,7 @@ namespace com.hp.dfm.blackjack.provider.core
 
             // The public key update runs only after the KEK step returns 0, so a failed first step
             // returns its own code and the second step is never attempted.
-            if ( (uint)biosReturnCode == 0 )
+            if ( biosReturnCode == BiosReturnCode.Success )
             {
                 //also update the CPR in bios
                 com.hp.siam.State.logger.verbose("WMI - Update P21Sign Public Key");
